@@ -1,0 +1,31 @@
+using UnityEngine;
+
+public class CamFollowFov : MonoBehaviour 
+{
+    private Camera mCamera;
+	
+	void Awake ()
+	{
+        mCamera = GetComponent<Camera>();
+	}
+	
+	void Update () 
+	{
+        if (null == GameManager.GetInstance().mPlayerCarMain)
+            return;
+
+        Transform target = GameManager.GetInstance().mPlayerCarMain.transform;
+        transform.LookAt(target);
+        
+        if (Time.frameCount % 2 == 0)
+        {
+            float distance = Vector3.Distance(transform.position, target.position);
+            mCamera.fieldOfView = 1.0f / distance * 500.0f;
+        }
+	}	
+
+    void OnDisable()
+    {
+        mCamera.fieldOfView = 60.0f;
+    }
+}

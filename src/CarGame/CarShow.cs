@@ -1,0 +1,160 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+using CarGame;
+
+namespace CarGame {
+	
+	[System.Serializable]
+	public class ShowCameraData {
+		
+		public enum CameraMode {
+			
+			Follow,
+			
+			Fixed,
+			
+			FixedFov
+		}
+		
+		public ShowCameraData.CameraMode cameraMode;
+		
+		public GameObject followTarget;
+		
+		public float distance;
+		
+		public float height;
+		
+		public Transform cameraMount;
+		
+		public float duration = 9.0f;
+		
+		public float heightDamping = 4.0f;
+		
+		public float rotationDamping = 2.0f;
+	}
+}
+
+public class CarShow : MonoBehaviour 
+{
+    public SmoothFollowCS mMehaniczeskiKomeraSled;
+	
+	public ShowCameraData[] showList;
+
+    private int mtFenLei;
+    private float mtStartTime;
+
+    private ShowCameraData mtShowState;
+    private CamFollowFov cameraFollowfov;
+
+    private RoarCar mRoarCar;
+
+    private static CarShow mInstance;
+    public static CarShow GetInstance() 
+    {
+        return mInstance;
+    }
+    private void SetInstance(CarShow instance) 
+    {
+        mInstance = instance;
+    }
+
+    void Awake()
+    {
+        SetInstance(this);
+    }
+
+	void Start ()
+    {
+        cameraFollowfov = mMehaniczeskiKomeraSled.GetComponent<CamFollowFov>();
+
+        UpdateShowList();
+
+        ShowNextCar();
+
+	}
+
+    void Update()
+    {
+        if (mRoarCar != GameManager.GetInstance().mPlayerCarMain) 
+        {
+            mRoarCar = GameManager.GetInstance().mPlayerCarMain;
+            UpdateShowList();
+            mtStartTime = 0f;
+            mtFenLei = 0;
+        }
+
+        if (Time.time - mtStartTime > mtShowState.duration)
+        {
+            ShowNextCar();
+        }      
+    }
+
+    private void UpdateShowList() 
+    {
+        //设置列表
+        PublicShowList.Clear();
+
+        if (null == mRoarCar)
+        {
+            PublicShowList.AddRange(this.showList);
+        }
+        else 
+        {
+            PublicShowList.AddRange(mRoarCar.showCameraList);
+            PublicShowList.AddRange(this.showList);
+        }
+    }
+
+    List<ShowCameraData> PublicShowList = new List<ShowCameraData>(); 
+
+	private void ShowNextCar () 
+    {        
+		ShowCameraData lastShowState = mtShowState;        
+        mtShowState = PublicShowList[mtFenLei];
+
+        mMehaniczeskiKomeraSled.enabled = mtShowState.cameraMode == ShowCameraData.CameraMode.Follow;
+        cameraFollowfov.enabled = mtShowState.cameraMode == ShowCameraData.CameraMode.FixedFov;
+
+		if(mtShowState.cameraMode == ShowCameraData.CameraMode.Follow) {
+            mMehaniczeskiKomeraSled.transform.parent = null;
+            mMehaniczeskiKomeraSled.target = mtShowState.followTarget.transform;
+            mMehaniczeskiKomeraSled.distance = mtShowState.distance;
+            mMehaniczeskiKomeraSled.height = mtShowState.height;
+			if(null != lastShowState && lastShowState.cameraMode == ShowCameraData.CameraMode.Follow)
+			{
+                mMehaniczeskiKomeraSled.heightDamping = 1f;
+                mMehaniczeskiKomeraSled.rotationDamping = 1f;
+			}
+		} else if(mtShowState.cameraMode == ShowCameraData.CameraMode.Fixed || mtShowState.cameraMode == ShowCameraData.CameraMode.FixedFov) {
+            mMehaniczeskiKomeraSled.transform.parent = mtShowState.cameraMount;
+            mMehaniczeskiKomeraSled.transform.localPosition = Vector3.zero;
+            mMehaniczeskiKomeraSled.transform.localEulerAngles = Vector3.zero;
+		}
+
+        if (null != mRoarCar) 
+        {
+            bool hasMainCamera = null != mtShowState.cameraMount && mtShowState.cameraMode == ShowCameraData.CameraMode.Fixed;
+            if (hasMainCamera) 
+            {
+                Camera cam = mtShowState.cameraMount.GetComponentInChildren<Camera>() as Camera;
+                hasMainCamera = null != cam;
+            }
+            mRoarCar.SetShowCameraActive(hasMainCamera);
+        }
+
+        mtFenLei = Random.Range(0, PublicShowList.Count);
+        mtStartTime = Time.time;
+
+        StartCoroutine(TimeDelay());       
+	}
+
+    IEnumerator TimeDelay()
+    {
+        yield return new WaitForSeconds(1.7f);
+
+        mMehaniczeskiKomeraSled.heightDamping = mtShowState.heightDamping;
+        mMehaniczeskiKomeraSled.rotationDamping = mtShowState.rotationDamping;
+
+    }
+}

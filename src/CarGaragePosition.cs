@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class CarGaragePosition : MonoBehaviour 
+{
+    public float Z;
+
+	void Start () 
+    {
+	}
+}
