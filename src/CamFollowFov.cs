@@ -11,10 +11,10 @@ public class CamFollowFov : MonoBehaviour
 	
 	void Update () 
 	{
-        if (null == GameManager.GetInstance().mPlayerCarMain)
+        if (null == GameManager.Instance.PlayingCar)
             return;
 
-        Transform target = GameManager.GetInstance().mPlayerCarMain.transform;
+        Transform target = GameManager.Instance.PlayingCar.transform;
         transform.LookAt(target);
         
         if (Time.frameCount % 2 == 0)

@@ -66,9 +66,9 @@ public class CarExpansion : MonoBehaviour
     {
         if (key.Equals("color"))
         {
-            CarDecorateColors rsColor = UpgradeManager.GetInstance().GetCarColors(value);
-            mat.SetColor("_Color", rsColor.bodyColor);
-            mat.SetColor("_ReflectColor", rsColor.reflectColors);
+            쩇.UpgradeItem rsColor = UpgradeManager.Instance.GetItem(value);
+            mat.SetColor("_Color", rsColor.mainColor);
+            mat.SetColor("_ReflectColor", rsColor.subColor);
         }
         else if (key.Equals("horn"))
         {

@@ -38,12 +38,12 @@ public class CarG6Behaviour : MonoBehaviour {
 	private void GetLightAuto() {
         GameObject target = selectTarget;
         if (null == target) {
-            if (GameManager.GetGameState() == GameState.CarShow) {
+            if (GameManager.GameMode == GameManager.eGameSubMode.Story) {
                 target = CarShow.GetInstance().mMehaniczeskiKomeraSled.gameObject;
             }
             else {
-                if (null != GameManager.GetInstance() && null != GameManager.GetInstance().GetMainCamera()) {
-                    target = GameManager.GetInstance().GetMainCamera().gameObject;
+                if (null != GameManager.Instance && null != GameManager.Instance.PlayingCamera) {
+                    target = GameManager.Instance.PlayingCamera.gameObject;
                 }
             }
         }

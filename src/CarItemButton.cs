@@ -24,7 +24,7 @@ public class CarItemButton : MonoBehaviour
 
         bool isOnSelect = false;
 
-        Dictionary<string, string> item = CarGame.PlayerCarConfig.GetCarSettings(GameManager.GetInstance().mPlayerCarMain.name);
+        Dictionary<string, string> item = CarGame.PlayerCarConfig.GetCarSettings(GameManager.Instance.PlayingCar.name);
         if (null != item) 
         {
             string[] fields = itemConfig.Split(charSeperater, System.StringSplitOptions.RemoveEmptyEntries);

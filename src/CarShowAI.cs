@@ -26,7 +26,7 @@ public class CarShowAI : MonoBehaviour
 	
 	void Update () 
     {
-        RoarCar car = GameManager.GetInstance().mPlayerCarMain;
+        RoarCar car = GameManager.Instance.PlayingCar;
 
         if (null == car)
             return;
@@ -45,7 +45,7 @@ public class CarShowAI : MonoBehaviour
         {
             if (dt < 2) 
             {
-                car.CarTestLeft();
+                car.SteerLeft();
             }
             else if (dt > 4) 
             {
@@ -56,7 +56,7 @@ public class CarShowAI : MonoBehaviour
         {
             if (dt < 2)
             {
-                car.CarTestRight();
+                car.SteerRight();
             }
             else if (dt > 4)
             {
@@ -73,14 +73,14 @@ public class CarShowAI : MonoBehaviour
             
             if (angle < -20)
             {
-                car.CarTestRight();
+                car.SteerRight();
             }
             else if (angle > 20)
             {
-                car.CarTestLeft();
+                car.SteerLeft();
             }
         }
 
-        car.DriveForward();
+        car.SpeedUp();
 	}
 }

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using Bradalin;
 
 public class GameManager : MonoBehaviour
 {
@@ -41,14 +42,14 @@ public class GameManager : MonoBehaviour
 
     public RoarCar _Car;
     public EVP.TireMarksRenderer _TireMark;
-    public 쩇.쪕 _TPController;
+    public 쩇.DriftCar _TPController;
     public eGameITEM_MODE _GameItemMode;
 
     public System.Action _OnGamePaused;
     public System.Action _OnGameResume;
     public System.Action<bool> _OnGameFinished;
     public System.Action _OnGameRestart;
-    public System.Action<NetEntity, NetEntity.CRASH_TYPE, int> _OnTeamCrashed;
+    public System.Action<NetEntity, NetEntity.DataField, int> _OnTeamCrashed;
 
     private List<RoarCar> _otherCarList;
     private int _roadDefinitionIndexPassed;
@@ -156,7 +157,7 @@ public class GameManager : MonoBehaviour
         }
         
         // 저장.
-        쩇.쨲.쩇(_GameItemMode);
+        Settings.setGameItemMode(_GameItemMode);
     }
 
     // 1인칭 3인칭 선택기능에 사용됨.
@@ -177,20 +178,20 @@ public class GameManager : MonoBehaviour
         // follow camera. RANDOM changes no camera.
         if (_GameItemMode == eGameITEM_MODE.ON)
         {
-            PlayingCar._EventCamera.SetActive(true);
+            PlayingCar.ResetCamera(true);
             _TPC.gameObject.SetActive(false);
             _playingCamera = null;
-            if (null != PlayingCar._EventCamera)
+            if (null != PlayingCar.observerCamera)
             {
-                _playingCamera = PlayingCar._EventCamera.GetComponent<Camera>();
+                _playingCamera = PlayingCar.observerCamera;
             }
-            PlayingCar.SetMultiTarget(false);
-            PlayingCar.AllowInputControl(true);
+            PlayingCar.ShowColliders(false);
+            PlayingCar.usingInputSteer = true;
         }
         else if (_GameItemMode == eGameITEM_MODE.OFF)
         {
-            _TPC._Car = PlayingCar._CarFront;
-            PlayingCar._EventCamera.SetActive(false);
+            _TPC.target = PlayingCar.azimuthTrf;
+            PlayingCar.ResetCamera(false);
             // Unparenting the follow camera stops it from inheriting the car's movement.
             _TPC.gameObject.transform.parent = null;
             _TPC.gameObject.SetActive(true);
@@ -200,8 +201,8 @@ public class GameManager : MonoBehaviour
             {
                 _playingCamera = _TPC.gameObject.GetComponent<Camera>();
             }
-            PlayingCar.SetMultiTarget(true);
-            PlayingCar.AllowInputControl(false);
+            PlayingCar.ShowColliders(true);
+            PlayingCar.usingInputSteer = false;
         }
     }
 
@@ -307,16 +308,16 @@ public class GameManager : MonoBehaviour
         // Save user time.
         if (null != _Car)
         {
-            쩇.쨲.쪕(쩇.쨲.쩢() + (int)_Car.쩕());
+            Settings.setUserTime(Settings.getUserTime() + (int)_Car.GetAchievementHighVelocityTime());
 
             // The thresholds are checked from high to low, so only one of the two calls runs.
-            if (쩇.쨲.쩢() >= 50000)
+            if (Settings.getUserTime() >= 50000)
             {
-                쩇.쪙.쩇();
+                CarGame.Achievements.ReportAchievement1();
             }
-            else if (쩇.쨲.쩢() >= 10000)
+            else if (Settings.getUserTime() >= 10000)
             {
-                쩇.쪙.쪕();
+                CarGame.Achievements.ReportAchievement2();
             }
 
             UpdatePlayInfo();
@@ -335,32 +336,32 @@ public class GameManager : MonoBehaviour
             case eGameSubMode.KartRace:
                 // The value is divided by 10 and truncated, e.g. 57 gives 5 stars. In time attack,
                 // stars are set only if time remained.
-                StarPlus = (int)(_Car.쪐() / 10f);
+                StarPlus = (int)(_Car.GetTotalScore() / 10f);
                 break;
 
             case eGameSubMode.TimeAttack:
 
                 if (RemainingTime > 0f)
                 {
-                    StarPlus = (int)(_Car.쪐() / 10f);
+                    StarPlus = (int)(_Car.GetTotalScore() / 10f);
                 }
 
                 break;
         }
 
         // Apply stars.
-        쩇.쨲.쩇(쩇.쨲.쩪() + StarPlus);
+        Settings.setMoney(Settings.getMoney() + StarPlus);
 
         // String Save.
-        쩇.쨲.쩆();
+        Settings.save();
 
         if (GameMode == eGameSubMode.TimeAttack)
         {
-			쩇.쪙.쩇((long)_Car.쪐()); // 타임어택 전용 랭킹.
+			CarGame.Achievements.ReportScore1((long)_Car.GetTotalScore()); // 타임어택 전용 랭킹.
         }
         else if (GameMode == eGameSubMode.KartRace)
         {		
-			쩇.쪙.쪕((long)_Car.쪐());
+			CarGame.Achievements.ReportScore2((long)_Car.GetTotalScore());
         }
     }
 
@@ -380,7 +381,7 @@ public class GameManager : MonoBehaviour
 
         // Game settings.
         Application.targetFrameRate = 60;
-        AudioListener.volume = 쩇.쨲.쩻();
+        AudioListener.volume = Settings.getVolume();
         
 
         // One checkpoint is enough for LoseRace to finish the round.
@@ -393,7 +394,7 @@ public class GameManager : MonoBehaviour
         else
         {
             RoundState = eRoundState.Ready;
-            _GameItemMode = 쩇.쨲.쩉();
+            _GameItemMode = Settings.getGameItemMode();
         }    
 
         switch (GameMode)
@@ -431,7 +432,7 @@ public class GameManager : MonoBehaviour
         }
         else if (GameMode == eGameSubMode.KartRace)
         {
-            if (RoundState == eRoundState.Playing && MultiplayerArena.쩬() <= 0)
+            if (RoundState == eRoundState.Playing && MultiplayerArena.getTimeLasts() <= 0)
             {
                 FinishGame();
             }
@@ -462,60 +463,60 @@ public class GameManager : MonoBehaviour
             Destroy(_Car.gameObject);
         }
 
-        쩇.쨲.쪕(name);
-        _Car = CarRepository.Instance.WakeUp(쩇.쨲.쨾());
+        Settings.setCarName(name);
+        _Car = CarRepository.GetInstance().GetInstantiateCarPrefab(Settings.getCarName());
         CarExpansion extCar = _Car.GetComponent<CarExpansion>();
 
         if (null != extCar)
         {
-            string json = 쩇.쨲.쩾(쩇.쨲.쨾());
+            string json = Settings.getCarConfig(Settings.getCarName());
 
             if (!string.IsNullOrEmpty(json))
             {
-                extCar.Restore(json);
+                extCar.ApplyExpansion(json);
             }
             else
             {
                 // When no saved state exists, the car's current value is stored so the next load
                 // has something to restore.
-                쩇.쨲.쪕(쩇.쨲.쨾(), extCar.zk);
+                Settings.setCarConfig(Settings.getCarName(), extCar.initialExpansions);
             }
         }
 
         PlayingCar = _Car;
-        _Car.SetObject();
-        _Car._IsTest = true;
+        _Car.ShowAzimuth();
+        _Car.autoSteer = true;
         _Car.transform.position = RoadDefinition.Instance._StartPoint.position;
         _Car.transform.LookAt(_Car.transform.position + RoadDefinition.Instance._StartPoint.forward);
     }
 
     private void ShowPlayRoad()
     {
-        CreateMyCar(쩇.쨲.쨾());
+        CreateMyCar(Settings.getCarName());
     }
 
     void ShowKartRaceRoad()
     {
-        _Car = CarRepository.Instance.WakeUp(쩇.쨲.쨾());
+        _Car = CarRepository.GetInstance().GetInstantiateCarPrefab(Settings.getCarName());
         CarExpansion extCar = _Car.GetComponent<CarExpansion>();
 
         if (null != extCar)
         {
-            string cache = 쩇.쨲.쩾(쩇.쨲.쨾());
+            string cache = Settings.getCarConfig(Settings.getCarName());
 
             if (!string.IsNullOrEmpty(cache))
             {
-                extCar.Restore(cache);
+                extCar.ApplyExpansion(cache);
             }
         }
 
         PlayingCar = _Car;
-        _Car.SetObject();
-        _Car._IsTest = false;
-        _Car._FinishCarEvent += new System.Action<RoarCar>(LoseRace);
-        _Car._CheckpointEvent += new System.Action<bool>(SelectMyCar);
-        _Car._TealPointEvent += _OnGameRestart;
-        _Car._OnStageHealSkillCollected += new System.Action<NetEntity, NetEntity.CRASH_TYPE, int>(HandleOnStageHealSkillCollected);
+        _Car.ShowAzimuth();
+        _Car.autoSteer = false;
+        _Car.onPass += new System.Action<RoarCar>(LoseRace);
+        _Car.onResult += new System.Action<bool>(SelectMyCar);
+        _Car.onNitro += _OnGameRestart;
+        _Car.onGiftCar += new System.Action<NetEntity, NetEntity.DataField, int>(HandleOnStageHealSkillCollected);
         Transform 초기화 = RoadDefinition.Instance._StartPoint;
 
         // A random start point is picked when several exist; otherwise the single start point is
@@ -532,29 +533,29 @@ public class GameManager : MonoBehaviour
 
     void ShowTimeAttackRoad()
     {
-        _Car = CarRepository.Instance.WakeUp(쩇.쨲.쨾());
+        _Car = CarRepository.GetInstance().GetInstantiateCarPrefab(Settings.getCarName());
         CarExpansion extCar = _Car.GetComponent<CarExpansion>();
 
         if (null != extCar)
         {
-            string cache = 쩇.쨲.쩾(쩇.쨲.쨾());
+            string cache = Settings.getCarConfig(Settings.getCarName());
             if (!string.IsNullOrEmpty(cache))
             {
-                extCar.Restore(cache);
+                extCar.ApplyExpansion(cache);
             }
         }
 
         PlayingCar = _Car;
-        _Car.SetObject();
-        _Car._IsTest = false;
-        _Car._FinishCarEvent += new System.Action<RoarCar>(LoseRace);
-        _Car._CheckpointEvent += _OnGameFinished;
-        _Car._TealPointEvent += _OnGameRestart;
+        _Car.ShowAzimuth();
+        _Car.autoSteer = false;
+        _Car.onPass += new System.Action<RoarCar>(LoseRace);
+        _Car.onResult += _OnGameFinished;
+        _Car.onNitro += _OnGameRestart;
         _Car.transform.position = RoadDefinition.Instance._StartPoint.position;
         _Car.transform.LookAt(_Car.transform.position + RoadDefinition.Instance._StartPoint.forward);
     }
 
-    void HandleOnStageHealSkillCollected(NetEntity netEntity, NetEntity.CRASH_TYPE crashType, int collectEffectId)
+    void HandleOnStageHealSkillCollected(NetEntity netEntity, NetEntity.DataField crashType, int collectEffectId)
     {
         if (_OnTeamCrashed != null)
         {
@@ -584,7 +585,7 @@ public class GameManager : MonoBehaviour
     {
         if (null != _Car && GameMode != eGameSubMode.Story)
         {
-            if (_Car.쨮() >= _maxCheckpointCount)
+            if (_Car.GetPassTimes() >= _maxCheckpointCount)
             {
                 FinishGame();
             }
@@ -601,7 +602,7 @@ public class GameManager : MonoBehaviour
 
             if (currentIndex == idx)
             {
-                float plusTime = RoadDefinition.Instance._roadDefinitions[currentIndex]._additionTime;
+                float plusTime = RoadDefinition.Instance._roadDefinitions[currentIndex].checkTime;
 
                 if (RoadDefinition.Instance._spawnTimeList != null && RoadDefinition.Instance._spawnTimeList.Count > 0)
                 {
@@ -609,19 +610,19 @@ public class GameManager : MonoBehaviour
                     // count of 7 uses index 4.
                     int spawnTimeIndex = RoadDefinition.Instance._spawnTimeList.Count - 1; //중간체크포인트 타임이후
 
-                    if (RoadDefinition.Instance._roadDefinitions[currentIndex]._checkpointCount < spawnTimeIndex)
+                    if (RoadDefinition.Instance._roadDefinitions[currentIndex].count < spawnTimeIndex)
                     {
-                        spawnTimeIndex = RoadDefinition.Instance._roadDefinitions[currentIndex]._checkpointCount;
+                        spawnTimeIndex = RoadDefinition.Instance._roadDefinitions[currentIndex].count;
                     }
 
                     plusTime *= RoadDefinition.Instance._spawnTimeList[spawnTimeIndex];
                     // The multiplied time is written back, so each later pass compounds from the
                     // new value.
-                    RoadDefinition.Instance._roadDefinitions[currentIndex]._additionTime = plusTime;
+                    RoadDefinition.Instance._roadDefinitions[currentIndex].checkTime = plusTime;
                 }
 
                 _TAStartTime += plusTime;
-                RoadDefinition.Instance._roadDefinitions[currentIndex]._checkpointCount++;
+                RoadDefinition.Instance._roadDefinitions[currentIndex].count++;
                 _roadDefinitionIndexPassed++;
             }
         }
@@ -636,17 +637,17 @@ public class GameManager : MonoBehaviour
 
         // The thresholds are checked from high to low, so only the highest tier reached is
         // triggered.
-        if (_Car._Speed >= 20000)
+        if (_Car.GetScore() >= 20000)
         {
-            쩇.쪙.쨶();
+            CarGame.Achievements.ReportAchievement3();
         }
-        else if (_Car._Speed >= 5000)
+        else if (_Car.GetScore() >= 5000)
         {
-            쩇.쪙.쩾();
+            CarGame.Achievements.ReportAchievement4();
         }
-        else if (_Car._Speed >= 1000)
+        else if (_Car.GetScore() >= 1000)
         {
-            쩇.쪙.쩻();
+            CarGame.Achievements.ReportAchievement5();
         }
     }
 
@@ -794,7 +795,7 @@ public class GameManager : MonoBehaviour
 
         foreach (RoarCar car in _otherCarList)
         {
-            car.ResetFlagHurdle();
+            car.ResetThisCar();
         }
     }
 }

@@ -160,98 +160,98 @@ public class GuiInGame : MonoBehaviour {
 	}
 
 	void Start() {
-		if (GameManager.getGameId() == GameManager.GameId.None) {
-			GameManager.setGameId (GameManager.GameId.RacePlus);
+		if (GameManager.GameMode == GameManager.eGameSubMode.Story) {
+			GameManager.GameMode = GameManager.eGameSubMode.KartRace;
 		}
 		cameraButtonWidget.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(CameraButtonEvent);
+			._OnPressing += CameraButtonEvent;
 		pauseButtonWidget.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(PauseButtonEvent);
+			._OnPressing += PauseButtonEvent;
 		closeButtonWidget.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(CloseButtonEvent);
+			._OnPressing += CloseButtonEvent;
 		nitroWidget.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(NitroButtonEvent);
+			._OnPressing += NitroButtonEvent;
 		flipWidget.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(FlipButtonEvent);
+			._OnPressing += FlipButtonEvent;
 		resumeButtonWidget.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(ResumeButtonEvent);
+			._OnPressing += ResumeButtonEvent;
 		restartButtonWidget.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(RestartButtonEvent);
+			._OnPressing += RestartButtonEvent;
 		menuButtonWidget.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(MenuButtonEvent);
+			._OnPressing += MenuButtonEvent;
 		optionsButtonWidget.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(buttonOptionsToggleEvent);
+			._OnPressing += buttonOptionsToggleEvent;
 		controlTypeToggle.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(ControlTypeToggleEvent);
+			._OnPressing += ControlTypeToggleEvent;
 		musicToggle.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(MusicToggleEvent);
+			._OnPressing += MusicToggleEvent;
 		duelsToggle.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(DuelsToggleEvent);
+			._OnPressing += DuelsToggleEvent;
 		optionsCloseSprite.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(OptionsCloseEvent);
+			._OnPressing += OptionsCloseEvent;
 		flipWidget.gameObject.SetActive(false);
 		nitroWidget.gameObject.SetActive(false);
 		soundButtonSprite.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(SoundButtonEvent);
+			._OnPressing += SoundButtonEvent;
 		if (null != leaderboardButtonSprite) {
 			leaderboardButtonSprite.GetComponent<GuiEventForwarder>()
-				.SetEventDelegate(showLeaderboardEvent);
+				._OnPressing += showLeaderboardEvent;
 		}
 		if (null != achievementsButtonSprite) {
 			achievementsButtonSprite.GetComponent<GuiEventForwarder>()
-				.SetEventDelegate(showAchievementsEvent);
+				._OnPressing += showAchievementsEvent;
 		}
 		confirmationOkButton.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(QuitMessageEvent);
+			._OnPressing += QuitMessageEvent;
 		confirmationCancelButton.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(QuitMessageCancelEvent);
+			._OnPressing += QuitMessageCancelEvent;
 		messageBoxCloseButton.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(MessageBoxCloseEvent);
+			._OnPressing += MessageBoxCloseEvent;
 		raceCompleteMenuSprite.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(RaceCompleteMenuEvent);
+			._OnPressing += RaceCompleteMenuEvent;
 		raceCompleteRestartSprite.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(RaceCompleteRestartEvent);
+			._OnPressing += RaceCompleteRestartEvent;
 		sessionCompleteMenuSprite.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(SessionCompleteMenuEvent);
+			._OnPressing += SessionCompleteMenuEvent;
 		connectionLostOkSprite.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(ConnectionLostOkEvent);
+			._OnPressing += ConnectionLostOkEvent;
 		driftScoreTween = driftScorePopUp.gameObject.GetComponent<TweenTransform>();
 		driftScoreAlphaTween = driftScorePopUp.gameObject.GetComponent<TweenAlpha>();
 		driftScoreTween.SetOnFinished(new EventDelegate.Callback(OnAnimationFinished));
 		playerStatusCloseButton.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(PlayerStatusCloseEvent);
+			._OnPressing += PlayerStatusCloseEvent;
 
-		GameManager.getInstance().onStateChange += GameManagerOnStateChange;
-		GameManager.getInstance().onDriftFinished += GameManagerOnDriftFinished;
-		GameManager.getInstance().onBonus += GameManagerOnBonus;
-		GameManager.getInstance().onNetEntityData += DuelDataReceived;
-		pingLabel.gameObject.SetActive(GameManager.getGameId() == GameManager.GameId.RacePlus);
-		hintLabel.gameObject.SetActive(GameManager.getGameId() == GameManager.GameId.RaceSingle);
+		GameManager.Instance._OnGamePaused += GameManagerOnStateChange;
+		GameManager.Instance._OnGameFinished += GameManagerOnDriftFinished;
+		GameManager.Instance._OnGameRestart += GameManagerOnBonus;
+		GameManager.Instance._OnTeamCrashed += DuelDataReceived;
+		pingLabel.gameObject.SetActive(GameManager.GameMode == GameManager.eGameSubMode.KartRace);
+		hintLabel.gameObject.SetActive(GameManager.GameMode == GameManager.eGameSubMode.TimeAttack);
 		leaderSwitchMessage.gameObject.SetActive(false);
 		sessionTimeLabel.gameObject.SetActive(false);
 		timerObject.SetActive(false);
 		raceCompleteOptionsContainer.SetActive(false);
 		sessionCompleteContainer.SetActive(false);
-		pauseButtonWidget.gameObject.SetActive(GameManager.getGameId() == GameManager.GameId.RaceSingle);
-		closeButtonWidget.gameObject.SetActive(GameManager.getGameId() == GameManager.GameId.RacePlus);
-		duelPanel.SetActive(GameManager.getGameId() == GameManager.GameId.RacePlus);
+		pauseButtonWidget.gameObject.SetActive(GameManager.GameMode == GameManager.eGameSubMode.TimeAttack);
+		closeButtonWidget.gameObject.SetActive(GameManager.GameMode == GameManager.eGameSubMode.KartRace);
+		duelPanel.SetActive(GameManager.GameMode == GameManager.eGameSubMode.KartRace);
 
 		duelButtonSprite.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(DuelButtonEvent);
+			._OnPressing += DuelButtonEvent;
 		profileButtonSprite.GetComponent<GuiEventForwarder>()
-			.SetEventDelegate(ProfileButtonEvent);
+			._OnPressing += ProfileButtonEvent;
 
-		if (GameManager.getGameId() == GameManager.GameId.RacePlus) {
+		if (GameManager.GameMode == GameManager.eGameSubMode.KartRace) {
 			displayPlayerInfo(null);
 			MultiplayerArena.get().setPlayerLeftHandler(new MultiplayerArena.PlayerLeftHandler(OnPlayerLeft));
 		}
 
 		duelStatusContainer.SetActive(false);
 
-		AdmobHandler.hideBanner();
+		AdmobHandler.HideBanner();
 		
 		// Controls.
-		bool isFreeMode = GameManager.getGameId() == GameManager.GameId.None;
+		bool isFreeMode = GameManager.GameMode == GameManager.eGameSubMode.Story;
 		leaderboardLabel.text = string.Empty;
 		freeModeContainer.SetActive(isFreeMode);
 		gameModeContainer.SetActive(!isFreeMode);
@@ -269,7 +269,7 @@ public class GuiInGame : MonoBehaviour {
 		updateControlTypeLabel();
 		updateDuelsLabel();
 
-		if (GameManager.getGameId() == GameManager.GameId.RacePlus) {
+		if (GameManager.GameMode == GameManager.eGameSubMode.KartRace) {
 			StartCoroutine(TimeUp());
 			StartCoroutine(ShowSessionEnding());
 		}
@@ -337,7 +337,7 @@ public class GuiInGame : MonoBehaviour {
 		// Checks once a second until the race is running with at most 10 s left in the session.
 		do {
 			yield return new WaitForSeconds (1);
-		} while (GameManager.getInstance ().getState () != GameManager.GameState.Racing || MultiplayerArena.getTimeLasts () >= 11);
+		} while (GameManager.Instance.RoundState != GameManager.eRoundState.Playing || MultiplayerArena.getTimeLasts () >= 11);
 
 		bell.volume = 0.0f;
 		bell.Play();
@@ -357,7 +357,7 @@ public class GuiInGame : MonoBehaviour {
 	{
 		loadingIndicatorSprite.gameObject.SetActive(false);
 		loadingBarSprite.gameObject.SetActive(false);
-		if (GameManager.getGameId() == GameManager.GameId.None) {
+		if (GameManager.GameMode == GameManager.eGameSubMode.Story) {
 			controlsObjContainer.SetActive(false);
 			menuContainer.SetActive(true);
 			menuSlideTween.PlayForward();
@@ -392,56 +392,56 @@ public class GuiInGame : MonoBehaviour {
 		if (Settings.getAccelControl() == Settings.AccelControl.Tilt) {
 			updateTiltSteering();
 		} else if(Settings.getAccelControl() == Settings.AccelControl.OnScreen) {
-			if(steerButtons.left() && GameManager.getInstance().player != null) {
-				GameManager.getInstance().player.GoLeft();
+			if(steerButtons.IsLeftPressed && GameManager.Instance.PlayingCar != null) {
+				GameManager.Instance.PlayingCar.SteerLeft();
 			}
 			
-			if(steerButtons.right() && GameManager.getInstance().player != null) {
-				GameManager.getInstance().player.GoRight();
+			if(steerButtons.IsRightPressed && GameManager.Instance.PlayingCar != null) {
+				GameManager.Instance.PlayingCar.SteerRight();
 			}
 		}
 
-		if(pedals.gas() && GameManager.getInstance().player != null) {
-			GameManager.getInstance().player.accelerate();
+		if(pedals.gas() && GameManager.Instance.PlayingCar != null) {
+			GameManager.Instance.PlayingCar.SpeedUp();
 		}
 
-		if(pedals.brake() && GameManager.getInstance().player != null) {
-			GameManager.getInstance().player.brake();
+		if(pedals.brake() && GameManager.Instance.PlayingCar != null) {
+			GameManager.Instance.PlayingCar.Brake();
 		}
 
-		if(pedals.drifting() && GameManager.getInstance().player != null) {
-			GameManager.getInstance().player.drift();
+		if(pedals.drifting() && GameManager.Instance.PlayingCar != null) {
+			GameManager.Instance.PlayingCar.Drift();
 		}
 
 		updateGauges();		
 		
-		if(GameManager.getInstance().getState() == GameManager.GameState.Intro)
+		if(GameManager.Instance.RoundState == GameManager.eRoundState.Ready)
 		{
-			countdownLabel.text = GameManager.getInstance().getCountdown().ToString();
+			countdownLabel.text = GameManager.Instance.CameraNo.ToString();
 		}
-		else if(GameManager.getGameId () == GameManager.GameId.RaceSingle)
+		else if(GameManager.GameMode == GameManager.eGameSubMode.TimeAttack)
 		{
-			timerObject.SetActive(GameManager.getInstance().getState() != GameManager.GameState.RaceFinish);
+			timerObject.SetActive(GameManager.Instance.RoundState != GameManager.eRoundState.Goal);
 		}
 
 		// Plays one sound per new countdown value: bing on 0, beep otherwise. A negative countdown
 		// means none is running. lastCountdown is updated every frame, so a value that stays the
 		// same stays silent.
-		if(null != beep && GameManager.getGameId() != GameManager.GameId.None &&
-		   GameManager.getInstance().getCountdown() >= 0 && 
-		   GameManager.getInstance().getCountdown() != lastCountdown) {
-			if(GameManager.getInstance().getCountdown() == 0) {
+		if(null != beep && GameManager.GameMode != GameManager.eGameSubMode.Story &&
+		   GameManager.Instance.CameraNo >= 0 && 
+		   GameManager.Instance.CameraNo != lastCountdown) {
+			if(GameManager.Instance.CameraNo == 0) {
 				bing.Play();
 			}
 			else {
 				beep.Play();
 			}
 		}
-		lastCountdown = GameManager.getInstance().getCountdown();
+		lastCountdown = GameManager.Instance.CameraNo;
 		
-		if (GameManager.getGameId () == GameManager.GameId.RaceSingle) {
-			timerLabel.text = Utils.convertFloatTimeToTimeString(GameManager.getInstance().getTimeLeft());
-			if(GameManager.getInstance().getTimeLeft() < 5.0f)
+		if (GameManager.GameMode == GameManager.eGameSubMode.TimeAttack) {
+			timerLabel.text = 쩇.Utility.FormatTime(GameManager.Instance.RemainingTime);
+			if(GameManager.Instance.RemainingTime < 5.0f)
 			{
 				timerLabel.color = Color.red;
 			}
@@ -449,12 +449,12 @@ public class GuiInGame : MonoBehaviour {
 			{
 				timerLabel.color = popupTextColor;
 			}
-		} else if (GameManager.getGameId () == GameManager.GameId.RacePlus) {
+		} else if (GameManager.GameMode == GameManager.eGameSubMode.KartRace) {
 
 			// In Race+ the timer label shows the duel clock. timerObject itself is shown and
 			// hidden by DuelThread.
 			if (DuelTimeLeft > 0.0f) {
-				timerLabel.text = Utils.convertFloatTimeToTimeString(DuelTimeLeft);
+				timerLabel.text = 쩇.Utility.FormatTime(DuelTimeLeft);
 				timerLabel.color = popupTextColor;
 			}	
 
@@ -468,11 +468,11 @@ public class GuiInGame : MonoBehaviour {
 		
 		if(UnityEngine.Time.frameCount % 3 == 0) //when framerate is low don't update everyframe
 		{
-			if (null != GameManager.getInstance().player)
+			if (null != GameManager.Instance.PlayingCar)
 			{
-				if(GameManager.getGameId() == GameManager.GameId.RacePlus)
+				if(GameManager.GameMode == GameManager.eGameSubMode.KartRace)
 				{
-					if(GameManager.getInstance().getState() != GameManager.GameState.Intro)
+					if(GameManager.Instance.RoundState != GameManager.eRoundState.Ready)
 					{
 						sessionTimeLabel.gameObject.SetActive(true);
 						int timeLasts = MultiplayerArena.getTimeLasts();
@@ -507,14 +507,14 @@ public class GuiInGame : MonoBehaviour {
 				else
 				{
 					// Outside Race+, the hint shows while the player's car isn't running.
-					hintLabel.gameObject.SetActive(!GameManager.getInstance().player.isRunning());
+					hintLabel.gameObject.SetActive(GameManager.Instance.PlayingCar.GetState() != RoarCar.State.Run);
 				}
 			}
 
 			updateGameStatusLabel();
 		}
 		
-		if (GameManager.getGameId () == GameManager.GameId.RacePlus && UnityEngine.Time.frameCount % 4 == 0)
+		if (GameManager.GameMode == GameManager.eGameSubMode.KartRace && UnityEngine.Time.frameCount % 4 == 0)
 		{
 			CheckDuelInvitationState();
 		}
@@ -522,16 +522,16 @@ public class GuiInGame : MonoBehaviour {
 
 	void updateGameStatusLabel()
 	{
-		if(null != GameManager.getInstance().player)
+		if(null != GameManager.Instance.PlayingCar)
 		{
-			if(!driftLabel.gameObject.activeSelf && GameManager.getInstance().player.getState() == RoarCar.State.Drifting)
+			if(!driftLabel.gameObject.activeSelf && GameManager.Instance.PlayingCar.GetState() == RoarCar.State.Drifting)
 			{
 				driftLabel.gameObject.SetActive(true);
 			}
 
-			if(GameManager.getInstance().player.getState() == RoarCar.State.Drifting)
+			if(GameManager.Instance.PlayingCar.GetState() == RoarCar.State.Drifting)
 			{
-				driftLabel.text = string.Format("+{0}\nDrift", (int)GameManager.getInstance().player.getDriftPoints());
+				driftLabel.text = string.Format("+{0}\nDrift", (int)GameManager.Instance.PlayingCar.GetScore());
 				driftLabel.color = Color.yellow;
 			}
 		}
@@ -583,7 +583,7 @@ public class GuiInGame : MonoBehaviour {
 		StringBuilder sb = new StringBuilder();
 		
 		if (PhotonNetwork.playerList != null) {
-			List<PlayerScore> lPlayer = new List<PlayerScore>();
+			List<Damage> lPlayer = new List<Damage>();
 			foreach (PhotonPlayer current in PhotonNetwork.playerList) 	{
 				// Players without custom properties are left out, and a player without a "score"
 				// key ranks with 0. The stored value must be an int, because the unboxing cast
@@ -595,7 +595,7 @@ public class GuiInGame : MonoBehaviour {
 					{
 						score = (int)current.customProperties["score"];
 					}
-					lPlayer.Add (new PlayerScore(current, score));
+					lPlayer.Add (new Damage(current, score));
 				}
 			}
 			lPlayer.Sort();
@@ -603,7 +603,7 @@ public class GuiInGame : MonoBehaviour {
 			// If nobody is listed, mCurrentLeader keeps its previous value.
 			if(lPlayer.Count > 0) 
 			{
-				mCurrentLeader = lPlayer[0].getPlayer();
+				mCurrentLeader = lPlayer[0].get_player();
 			}
 
 			// The label always has five lines. Missing players and empty names leave blank lines,
@@ -615,13 +615,13 @@ public class GuiInGame : MonoBehaviour {
 				
 				if (i<lPlayer.Count) {
 					// avoids error for players leaving the room before this is called
-					string name = lPlayer[i].getPlayer().name;
+					string name = lPlayer[i].get_player().name;
 					if (!string.IsNullOrEmpty(name)) 
 					{
 						// Square brackets are removed because NGUI reads them as color and style
 						// codes in label text.
 						name = name.Replace("[", string.Empty).Replace("]", string.Empty);
-						if(PhotonNetwork.player == lPlayer[i].getPlayer())
+						if(PhotonNetwork.player == lPlayer[i].get_player())
 						{
 							name = string.Format("[FF6A00]{0}[-]", name);
 						}
@@ -665,26 +665,26 @@ public class GuiInGame : MonoBehaviour {
 	/// whose tween ends in OnAnimationFinished.
 	/// </summary>
 	private IEnumerator ShowDriftResult () {
-		if (GameManager.getInstance().player.getState() == RoarCar.State.DriftFailed) {
+		if (GameManager.Instance.PlayingCar.GetState() == RoarCar.State.Lose) {
 			driftLabel.color = Color.red;
-		} else if (GameManager.getInstance().player.getState() == RoarCar.State.DriftFinished) {
+		} else if (GameManager.Instance.PlayingCar.GetState() == RoarCar.State.Win) {
 			driftLabel.color = Color.green;
 			driftScoreTween.ResetToBeginning();
 			driftScoreTween.PlayForward();
 			driftScoreAlphaTween.ResetToBeginning();
 			driftScoreAlphaTween.PlayForward();
-			driftScorePopUp.text = string.Format("+{0}", (int)GameManager.getInstance().player.getDriftPoints());
+			driftScorePopUp.text = string.Format("+{0}", (int)GameManager.Instance.PlayingCar.GetScore());
 			driftScorePopUp.gameObject.SetActive(true);
 
 			// Sound tiers: above 10000 points plays large, above 5000 medium, above 1000 small,
 			// and 1000 or less stays silent. Example: 7200 plays driftMedium.
-			if (GameManager.getInstance().player.getDriftPoints() > 10000.0f) {
+			if (GameManager.Instance.PlayingCar.GetScore() > 10000.0f) {
 				if (null != driftLarge)
 					driftLarge.Play();
-			} else if (GameManager.getInstance().player.getDriftPoints() > 5000.0f) {
+			} else if (GameManager.Instance.PlayingCar.GetScore() > 5000.0f) {
 				if (null != driftMedium)
 					driftMedium.Play();
-			} else if (GameManager.getInstance().player.getDriftPoints() > 1000.0f && null != driftSmall) {
+			} else if (GameManager.Instance.PlayingCar.GetScore() > 1000.0f && null != driftSmall) {
 				driftSmall.Play();
 			}
 		}
@@ -692,7 +692,7 @@ public class GuiInGame : MonoBehaviour {
 		// After 2 s the label hides, unless a new drift has started and is using it.
 		yield return new WaitForSeconds(2.0f);
 
-		if (GameManager.getInstance().player.getState() != RoarCar.State.Drifting) {
+		if (GameManager.Instance.PlayingCar.GetState() != RoarCar.State.Drifting) {
 			driftLabel.gameObject.SetActive(false);
 		}
 	}
@@ -704,24 +704,24 @@ public class GuiInGame : MonoBehaviour {
 	private void OnAnimationFinished()
 	{
 		driftScorePopUp.gameObject.SetActive(false);
-		pointsLabel.text = string.Format("+{0}", (int)GameManager.getInstance().player.getDriftPointsTotal());
+		pointsLabel.text = string.Format("+{0}", (int)GameManager.Instance.PlayingCar.GetTotalScore());
 		if(DuelState == DuelInvitationState.IN_DUEL && null != Opponent)
 		{
-			Opponent.SendRaceData(GameManager.getInstance().player.getNetEntityReference().getOwner().ID, NetEntity.DataField.DuelScore, MyDuelScore);
+			Opponent.SendRaceData(GameManager.Instance.PlayingCar.GetNetEntity().getOwner().ID, NetEntity.DataField.DuelScore, MyDuelScore);
 		}
 	}
 
 	void OnApplicationPause(bool pauseStatus) {
 		// Only a running single race pauses when the app goes to the background; Race+ sessions
 		// keep going.
-		if (pauseStatus && GameManager.getGameId () == GameManager.GameId.RaceSingle &&
-		    GameManager.getInstance().getState() == GameManager.GameState.Racing) {
+		if (pauseStatus && GameManager.GameMode == GameManager.eGameSubMode.TimeAttack &&
+		    GameManager.Instance.RoundState == GameManager.eRoundState.Playing) {
 			pauseGame();
 		}
 	}
 
 	private void DuelDataReceived (NetEntity sender, NetEntity.DataField field, int value) {
-		NetEntity me = GameManager.getInstance().player.getNetEntityReference ();
+		NetEntity me = GameManager.Instance.PlayingCar.GetNetEntity();
 		
 		switch (field) {
 			case NetEntity.DataField.InvitationSent:
@@ -786,8 +786,8 @@ public class GuiInGame : MonoBehaviour {
 	/// </summary>
 	private IEnumerator RequestDuelThread() {
 		Opponent = SelectedRemoteCarUI.getNetEntityReference();
-		SelectedRemoteCarUI.getNetEntityReference().SendRaceData(GameManager.getInstance().player.getNetEntityReference().getOwner().ID, NetEntity.DataField.InvitationSent, 0);
-		GameManager.getInstance().player.getNetEntityReference().setState(NetEntity.State.Waiting);
+		SelectedRemoteCarUI.getNetEntityReference().SendRaceData(GameManager.Instance.PlayingCar.GetNetEntity().getOwner().ID, NetEntity.DataField.InvitationSent, 0);
+		GameManager.Instance.PlayingCar.GetNetEntity().setState(NetEntity.State.Waiting);
 		DuelState = DuelInvitationState.SENT;
 		float requestTime = Time.time;
 
@@ -806,7 +806,7 @@ public class GuiInGame : MonoBehaviour {
 		{
 			yield return new WaitForSeconds(2);
 			DuelState = DuelInvitationState.EMPTY;
-			GameManager.getInstance().player.getNetEntityReference().setState(NetEntity.State.Ready);
+			GameManager.Instance.PlayingCar.GetNetEntity().setState(NetEntity.State.Ready);
 		} 
 		else 
 		{
@@ -815,7 +815,7 @@ public class GuiInGame : MonoBehaviour {
 			DuelState = DuelInvitationState.CANCELED;
 			yield return new WaitForSeconds(2);
 			DuelState = DuelInvitationState.EMPTY;
-			GameManager.getInstance().player.getNetEntityReference().setState(NetEntity.State.Ready);
+			GameManager.Instance.PlayingCar.GetNetEntity().setState(NetEntity.State.Ready);
 		}
 	}
 
@@ -839,9 +839,9 @@ public class GuiInGame : MonoBehaviour {
 		// The start time and the score baseline are taken after the 3 second countdown, so drift
 		// points earned during the countdown don't count toward the duel.
 		DuelStartTime = Time.time;
-		DuelStartScore = (int)GameManager.getInstance().player.getDriftPointsTotal();
+		DuelStartScore = (int)GameManager.Instance.PlayingCar.GetTotalScore();
 		timerObject.SetActive(true);
-		GameManager.getInstance().player.getNetEntityReference().setState(NetEntity.State.Dueling);
+		GameManager.Instance.PlayingCar.GetNetEntity().setState(NetEntity.State.Dueling);
 		if(null != Opponent.getRemoteCarUI())
 		{
 			Opponent.getRemoteCarUI().nameLabel.color = Color.red;
@@ -867,7 +867,7 @@ public class GuiInGame : MonoBehaviour {
 
 		// SendRaceData is called on the opponent's entity with our own player ID, the same pattern
 		// every duel message uses.
-		Opponent.SendRaceData(GameManager.getInstance().player.getNetEntityReference().getOwner().ID, NetEntity.DataField.DuelFinished, MyDuelScore);
+		Opponent.SendRaceData(GameManager.Instance.PlayingCar.GetNetEntity().getOwner().ID, NetEntity.DataField.DuelFinished, MyDuelScore);
 
 		if(!opponentLeft)
 		{
@@ -913,7 +913,7 @@ public class GuiInGame : MonoBehaviour {
 			Opponent.getRemoteCarUI().nameLabel.color = Color.black;
 		}
 		Opponent = null;
-		GameManager.getInstance().player.getNetEntityReference().setState(NetEntity.State.Ready);
+		GameManager.Instance.PlayingCar.GetNetEntity().setState(NetEntity.State.Ready);
 	}
 
 	public NetEntity Opponent {
@@ -955,7 +955,7 @@ public class GuiInGame : MonoBehaviour {
 		get {
 			if(DuelState == DuelInvitationState.IN_DUEL)
 			{
-				return (int)GameManager.getInstance().player.getDriftPointsTotal() - DuelStartScore;
+				return (int)GameManager.Instance.PlayingCar.GetTotalScore() - DuelStartScore;
 			}
 			return 0;
 		}
@@ -981,17 +981,17 @@ public class GuiInGame : MonoBehaviour {
 		newRCUIObj.SetActive (true);
 		RemoteCarUI remoteUI = newRCUIObj.GetComponent<RemoteCarUI> ();
 		// All clones share one handler; RemoteCarUIEvent finds the clicked one through
-		// GuiEventForwarder.current.
-		remoteUI.remoteCarEvent.SetEventDelegate (RemoteCarUIEvent);
+		// GuiEventForwarder.s_pressedGo.
+		remoteUI.remoteCarEvent._OnPressing += RemoteCarUIEvent;
 		remoteUI.setNetEntityReference (entity);
 	}
 
 	private void RemoteCarUIEvent (bool forward) {
-		if(forward && null != GuiEventForwarder.current && null != GuiEventForwarder.current.transform.parent)
+		if(forward && null != GuiEventForwarder.s_pressedGo && null != GuiEventForwarder.s_pressedGo.transform.parent)
 		{
 			// The forwarder sits on a child of the RemoteCarUI object, so the lookup goes through
 			// the parent.
-			RemoteCarUI rcui = GuiEventForwarder.current.transform.parent.GetComponent<RemoteCarUI>();
+			RemoteCarUI rcui = GuiEventForwarder.s_pressedGo.transform.parent.GetComponent<RemoteCarUI>();
 			displayPlayerInfo(rcui);
 		}
 	}
@@ -1008,7 +1008,7 @@ public class GuiInGame : MonoBehaviour {
 				return;
 			}
 
-			NetEntity me = GameManager.getInstance().player.getNetEntityReference();
+			NetEntity me = GameManager.Instance.PlayingCar.GetNetEntity();
 			if(me.getState() == NetEntity.State.Dueling)
 			{
 				showMessageBox("Duel", "You are already dueling!");
@@ -1073,13 +1073,13 @@ public class GuiInGame : MonoBehaviour {
 	/// feed the second smoother, so steering eases back to center.
 	/// </summary>
 	private void updateTiltSteering () {
-		if (null == GameManager.getInstance().player) {
+		if (null == GameManager.Instance.PlayingCar) {
 			return;
 		}
 
-		accSmoother.AddReading(Input.acceleration.x);
+		accSmoother.Add(Input.acceleration.x);
 		// read smoothed values back, feed into the rotation controller
-		float smooth = accSmoother.GetValue();
+		float smooth = accSmoother.Average();
 		float final = smooth;
 		if(Mathf.Abs(smooth) < 0.01f)
 		{
@@ -1091,8 +1091,8 @@ public class GuiInGame : MonoBehaviour {
 			final = Mathf.Clamp(final, -1.0f, 1.0f);
 		}
 		
-		accSmootherFinal.AddReading(final);
-		GameManager.getInstance().player.SteerAxis(accSmootherFinal.GetValue());
+		accSmootherFinal.Add(final);
+		GameManager.Instance.PlayingCar.SetSteeringAngle(accSmootherFinal.Average());
 	}
 
 	void checkKeyboard () {
@@ -1119,23 +1119,23 @@ public class GuiInGame : MonoBehaviour {
 			{
 				HideConfirmationBox();
 			}
-			else if(GameManager.getGameId() == GameManager.GameId.None)
+			else if(GameManager.GameMode == GameManager.eGameSubMode.Story)
 			{
 				displayConfirmationBoxForQuitGame();
 			}
 			else if(!confirmationContainer.activeSelf)
 			{
-				if(GameManager.getInstance().getState() == GameManager.GameState.Paused)                                                      
+				if(GameManager.Instance.RoundState == GameManager.eRoundState.Paused)                                                      
 				{
 					resumeGame();
 				}
-				else if(GameManager.getInstance().getState() == GameManager.GameState.Racing)
+				else if(GameManager.Instance.RoundState == GameManager.eRoundState.Playing)
 				{
-					if(GameManager.getGameId () == GameManager.GameId.RaceSingle) 
+					if(GameManager.GameMode == GameManager.eGameSubMode.TimeAttack) 
 					{
 						pauseGame();
 					} 
-					else if (GameManager.getGameId () == GameManager.GameId.RacePlus) 
+					else if (GameManager.GameMode == GameManager.eGameSubMode.KartRace) 
 					{
 						displayConfirmationBoxForQuitToGarage();
 					}
@@ -1146,46 +1146,46 @@ public class GuiInGame : MonoBehaviour {
 			pauseGame();
 		}
 
-		if(null == GameManager.getInstance().player)
+		if(null == GameManager.Instance.PlayingCar)
 		{
 			return;
 		}
 
 		if(Input.GetKey(KeyCode.LeftArrow)) {
-			GameManager.getInstance().player.GoLeft();
+			GameManager.Instance.PlayingCar.SteerLeft();
 		}
 
 		if(Input.GetKey(KeyCode.RightArrow)) {
-			GameManager.getInstance().player.GoRight();
+			GameManager.Instance.PlayingCar.SteerRight();
 		}
 
 		if(Input.GetKey(KeyCode.UpArrow)) {
-			GameManager.getInstance().player.accelerate();
+			GameManager.Instance.PlayingCar.SpeedUp();
 		}
 
 		if(Input.GetKey(KeyCode.DownArrow)) {
-			GameManager.getInstance().player.brake();
+			GameManager.Instance.PlayingCar.Brake();
 		}
 
 		if(Input.GetKey(KeyCode.Space)) {
-			GameManager.getInstance().player.drift();
+			GameManager.Instance.PlayingCar.Drift();
 		}
 
 		if(Input.GetKeyUp(KeyCode.C)) {
-			GameManager.getInstance().toggleCamera();
+			GameManager.Instance.RequestRotateCameraMode();
 		}
 
-		if(Input.GetKeyUp(KeyCode.H) && GameManager.getInstance().player != null) {
-			GameManager.getInstance().player.flip();
+		if(Input.GetKeyUp(KeyCode.H) && GameManager.Instance.PlayingCar != null) {
+			GameManager.Instance.PlayingCar.RestartThisCar();
 		}
 
 		// Nitro stays on while L is held.
 		if(Input.GetKeyDown(KeyCode.L)) {
-			if(GameManager.getInstance().player != null) {
-				GameManager.getInstance().player.setNitro(true);
+			if(GameManager.Instance.PlayingCar != null) {
+				GameManager.Instance.PlayingCar.UseGameModVibration();
 			}
-		} else if(Input.GetKeyUp(KeyCode.L) && GameManager.getInstance().player != null) {
-			GameManager.getInstance().player.setNitro(false);
+		} else if(Input.GetKeyUp(KeyCode.L) && GameManager.Instance.PlayingCar != null) {
+			GameManager.Instance.PlayingCar.ReleaseGameModVibration();
 		}
 
 		if (Input.GetKeyUp (KeyCode.F1)) {
@@ -1197,29 +1197,29 @@ public class GuiInGame : MonoBehaviour {
 
 	private void updateGauges()
 	{
-		RoarCar rc = GameManager.getInstance().getPlayer();
+		RoarCar rc = GameManager.Instance.PlayingCar;
 		if (null != rc)
 		{
-			speedLabel.text = string.Format("{0}", (int)Mathf.Abs(rc.getSpeedKmh()));
-			directionLabel.text = string.Format("{0}", rc.getGear()); 
+			speedLabel.text = string.Format("{0}", (int)Mathf.Abs(rc.GetVelocityKmh()));
+			directionLabel.text = string.Format("{0}", rc.GetGear()); 
 			
 			// Gear 0 shows N and any negative gear shows R, replacing the number set above.
-			if (rc.getGear() == 0)
+			if (rc.GetGear() == 0)
 			{
 				directionLabel.text = "N";
 			}
-			else if (rc.getGear() < 0)
+			else if (rc.GetGear() < 0)
 			{
 				directionLabel.text = "R";
 			}
 
-			indicator.rpmFrac = rc.getEnginePower();			
+			indicator.value = rc.GetEngineRpm();			
 		}
 	}
 
 	private void CameraButtonEvent(bool forward) {
 		if (forward) {
-			GameManager.getInstance().toggleCamera();
+			GameManager.Instance.RequestRotateCameraMode();
 		}
 	}
 
@@ -1240,26 +1240,26 @@ public class GuiInGame : MonoBehaviour {
 	/// true.
 	/// </summary>
 	private void NitroButtonEvent(bool forward) {
-		if(GameManager.getInstance().player != null) {
-			GameManager.getInstance().player.setNitro(forward);
+		if(GameManager.Instance.PlayingCar != null) {
+			if (forward) GameManager.Instance.PlayingCar.UseGameModVibration(); else GameManager.Instance.PlayingCar.ReleaseGameModVibration();
 		}
 	}
 
 	private void FlipButtonEvent(bool forward) {
-		if (forward && GameManager.getInstance().player != null) {
-			GameManager.getInstance().player.flip();
+		if (forward && GameManager.Instance.PlayingCar != null) {
+			GameManager.Instance.PlayingCar.RestartThisCar();
 		}
 	}
 
 	private void ResumeButtonEvent(bool forward) {
-		if (forward && GameManager.getGameId() != GameManager.GameId.None) {
+		if (forward && GameManager.GameMode != GameManager.eGameSubMode.Story) {
 			resumeGame();
 		}
 	}
 
 	private void RestartButtonEvent(bool forward) {
 		if (forward) {
-			if(GameManager.getInstance().getState() == GameManager.GameState.RaceFinish) {
+			if(GameManager.Instance.RoundState == GameManager.eRoundState.Goal) {
 				// After the race ends, restart and menu act at once; during a race they ask first.
 				RestartGame();
 			} else {
@@ -1270,7 +1270,7 @@ public class GuiInGame : MonoBehaviour {
 
 	private void MenuButtonEvent(bool forward) {
 		if (forward) {
-			if (GameManager.getInstance().getState() == GameManager.GameState.RaceFinish) {
+			if (GameManager.Instance.RoundState == GameManager.eRoundState.Goal) {
 				returnToMenu();
 			} else {
 				displayConfirmationBoxForQuitToGarage();
@@ -1314,13 +1314,13 @@ public class GuiInGame : MonoBehaviour {
 
 	private void showLeaderboardEvent (bool forward) {
 		if (forward) {
-			SocialManager.showLeaderboard();
+			쩇.PlayGamesService.ShowLeaderboard();
 		}
 	}
 
 	private void showAchievementsEvent (bool forward) {
 		if (forward) {
-			SocialManager.showAchievements();
+			쩇.PlayGamesService.ShowAchievements();
 		}
 	}
 
@@ -1440,7 +1440,7 @@ public class GuiInGame : MonoBehaviour {
 				break;
 				case QuitMessageAction.ReturnToActivity :
 					HideConfirmationBox();
-					GameManager.getInstance().returnToJavaActivity();
+					Application.Quit();
 				break;
 				case QuitMessageAction.Quit :
 					Application.Quit();
@@ -1452,7 +1452,7 @@ public class GuiInGame : MonoBehaviour {
 					HideConfirmationBox();
 					if(null != Opponent)
 					{
-						Opponent.SendRaceData(GameManager.getInstance().player.getNetEntityReference().getOwner().ID, NetEntity.DataField.InvitationAccepted, 0);
+						Opponent.SendRaceData(GameManager.Instance.PlayingCar.GetNetEntity().getOwner().ID, NetEntity.DataField.InvitationAccepted, 0);
 						StartDuel();
 					}
 				break;
@@ -1466,7 +1466,7 @@ public class GuiInGame : MonoBehaviour {
 			// with Escape goes through HideConfirmationBox alone and sends nothing, which leaves
 			// the inviter to time out.
 			if(quitMessageAction == QuitMessageAction.DuelAccept && null != Opponent) {
-				Opponent.SendRaceData(GameManager.getInstance().player.getNetEntityReference().getOwner().ID, NetEntity.DataField.InvitationRejected, 0);
+				Opponent.SendRaceData(GameManager.Instance.PlayingCar.GetNetEntity().getOwner().ID, NetEntity.DataField.InvitationRejected, 0);
 			}
 			HideConfirmationBox();
 		}
@@ -1532,17 +1532,17 @@ public class GuiInGame : MonoBehaviour {
 		// Use multiplayer or regular car controls.
 		steerButtons.gameObject.SetActive(Settings.getAccelControl() == Settings.AccelControl.OnScreen);
 
-		if(GameManager.getInstance().player != null)
+		if(GameManager.Instance.PlayingCar != null)
 		{
-			flipWidget.gameObject.SetActive (GameManager.getInstance ().player.canFlip ());
-			nitroWidget.gameObject.SetActive (GameManager.getInstance ().player.hasNitro ());
+			flipWidget.gameObject.SetActive (!GameManager.Instance.PlayingCar.autoSteer);
+			nitroWidget.gameObject.SetActive (GameManager.Instance.PlayingCar.WithNitro ());
 		}
 		
 		countdownLabel.gameObject.SetActive(false);
-		if (GameManager.getInstance().getState() == GameManager.GameState.Intro) {
+		if (GameManager.Instance.RoundState == GameManager.eRoundState.Ready) {
 			countdownLabel.gameObject.SetActive(true);
 		}
-		else if (GameManager.getInstance().getState() == GameManager.GameState.Paused) {
+		else if (GameManager.Instance.RoundState == GameManager.eRoundState.Paused) {
 			controlsObjContainer.SetActive(false);
 			menuContainer.SetActive(true);
 			menuSlideTween.PlayForward();
@@ -1550,50 +1550,50 @@ public class GuiInGame : MonoBehaviour {
 			resumeButtonLabel.text = "RESUME";
 			pausedLabel.gameObject.SetActive(true);
 			pausedLabel.text = "GAME PAUSED";
-			AdmobHandler.showBanner();
+			AdmobHandler.ShowBanner();
 		}
-		else if (GameManager.getInstance().getState() == GameManager.GameState.Racing) {
+		else if (GameManager.Instance.RoundState == GameManager.eRoundState.Playing) {
 			controlsObjContainer.SetActive(true);
 			menuSlideTween.PlayReverse();
 			menuFadeTween.PlayReverse();
-			AdmobHandler.hideBanner();
+			AdmobHandler.HideBanner();
 		}
-		else if (GameManager.getInstance().getState() == GameManager.GameState.RaceFinish) {
+		else if (GameManager.Instance.RoundState == GameManager.eRoundState.Goal) {
 			controlsObjContainer.SetActive(false);
 			raceCompleteTimeUpLabel.gameObject.SetActive(false);
 			raceCompletePointsLabel.color = Color.green;
 
 			bell.Stop();
-			switch (GameManager.getGameId ()) {
-			case GameManager.GameId.RacePlus:
-			case GameManager.GameId.RaceSingle:
-				AdmobHandler.showBanner ();
+			switch (GameManager.GameMode) {
+			case GameManager.eGameSubMode.KartRace:
+			case GameManager.eGameSubMode.TimeAttack:
+				AdmobHandler.ShowBanner ();
 				break;
 			}
 
-			if (null != GameManager.getInstance().player) {
-				GameManager.getInstance().player.setRaceFinished(true);
+			if (null != GameManager.Instance.PlayingCar) {
+				GameManager.Instance.PlayingCar.ResetAzimuth();
 			}
 
 			// The interstitial shows 1.5 s after the race finishes.
 			StartCoroutine(ShowInterstitialDelayed());
 
-			if(GameManager.getGameId() == GameManager.GameId.RaceSingle)
+			if(GameManager.GameMode == GameManager.eGameSubMode.TimeAttack)
 			{
 				raceCompleteOptionsContainer.SetActive(true);
-				if(GameManager.getInstance().getTimeLeft() <= 0.0f)
+				if(GameManager.Instance.RemainingTime <= 0.0f)
 				{
 					raceCompleteTimeUpLabel.gameObject.SetActive(true);
 					raceCompletePointsLabel.color = Color.red;
 				}
 
-				raceCompleteContainerRaceTimeLabel.text = Utils.convertFloatTimeToTimeString(GameManager.getInstance().getRaceTime());
-				raceCompleteContainerRankingLabel.text = GameManager.getInstance().getRanking().ToString();
-				raceCompleteContainerDistanceLabel.text = string.Format("{0} m", (int)GameManager.getInstance().player.getDistanceTraveled());
+				raceCompleteContainerRaceTimeLabel.text = 쩇.Utility.FormatTime(GameManager.Instance.PlayTime);
+				raceCompleteContainerRankingLabel.text = GameManager.Instance.PlayingCar.GetRanking().ToString();
+				raceCompleteContainerDistanceLabel.text = string.Format("{0} m", (int)GameManager.Instance.PlayingCar.GetMileage());
 				raceCompletePointsLabel.gameObject.SetActive(true);
-				raceCompletePointsLabel.text = string.Format("+{0}", (int)GameManager.getInstance().player.getDriftPointsTotal());
+				raceCompletePointsLabel.text = string.Format("+{0}", (int)GameManager.Instance.PlayingCar.GetTotalScore());
 			}
-			else if (GameManager.getGameId() == GameManager.GameId.RacePlus)
+			else if (GameManager.GameMode == GameManager.eGameSubMode.KartRace)
 			{
 				// All open message and confirmation boxes close when the session ends. A pending
 				// duel invitation is dropped this way without a reply.
@@ -1601,9 +1601,9 @@ public class GuiInGame : MonoBehaviour {
 				HideConfirmationBox();
 
 				sessionCompleteContainer.SetActive(true);
-				sessionCompleteRankingLabel.text = GameManager.getInstance().getRanking().ToString();
-				sessionCompleteDistanceLabel.text = string.Format("{0} m", (int)GameManager.getInstance().player.getDistanceTraveled());
-				sessionCompletePointsLabel.text = string.Format("+{0}", (int)GameManager.getInstance().player.getDriftPointsTotal());
+				sessionCompleteRankingLabel.text = GameManager.Instance.PlayingCar.GetRanking().ToString();
+				sessionCompleteDistanceLabel.text = string.Format("{0} m", (int)GameManager.Instance.PlayingCar.GetMileage());
+				sessionCompletePointsLabel.text = string.Format("+{0}", (int)GameManager.Instance.PlayingCar.GetTotalScore());
 				// Copies the in-race leaderboard as TimeUp last built it, which can be up to half
 				// a second old.
 				sessionCompleteLeaderboardLabel.text = leaderboardLabel.text;
@@ -1624,15 +1624,15 @@ public class GuiInGame : MonoBehaviour {
 
 	IEnumerator ShowInterstitialDelayed () {
 		yield return new WaitForSeconds (1.5F);
-		AdmobHandler.showInterstitial ();
+		AdmobHandler.ShowInterstitial ();
 	}
 
 	void pauseGame () {
-		GameManager.getInstance().pauseGame();
+		GameManager.Instance.PauseGame();
 	}
 
 	void resumeGame () {
-		GameManager.getInstance().resumeGame();
+		GameManager.Instance.ResumePauseGame();
 	}
 	
 	void RestartGame() {

@@ -35,14 +35,15 @@ public class RoarCar : MonoBehaviour
     public GameObject leftSignal;
     public GameObject rightSignal;
 
-    public ParticleClone[] particleClones;
+    public AutoDeactivate[] particleClones;
+    public CarGame.ShowCameraData[] showCameraList;
 
     public Action<RoarCar> onPass;
     public Action<RoarCar, int> onPassPenalty;
     public Action<UnityEngine.Collision> onHit;
     public Action<bool> onResult;
     public Action onNitro;
-    public Action<NetEntity, NetEntity.EntityType, int> onGiftCar;
+    public Action<NetEntity, NetEntity.DataField, int> onGiftCar;
 
     // Control properties
     private float steeringAngle = 0f;
@@ -62,7 +63,7 @@ public class RoarCar : MonoBehaviour
 	private EVP.VehicleController vehicleController;
 	private EVP.VehicleAudio vehicleAudio;
     private EVP.VehicleTireEffects vehicleTireEffects;
-	private GameManager.State preState;
+	private GameManager.eRoundState preState;
     private float lastSimulateInputTime;
 
 	private bool startLineBack = false;
@@ -111,7 +112,7 @@ public class RoarCar : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        theRoad = RoadDefinition.Instance();
+        theRoad = RoadDefinition.Instance;
         lastSimulateInputTime = Time.time;
 
         if (null != nearMissDetector)
@@ -119,12 +120,12 @@ public class RoarCar : MonoBehaviour
             nearMissDetector.onCollide += OnNearMissDetectorCollide;
         }
 
-        if (null != GameManager.Instance())
+        if (null != GameManager.Instance)
         {
-            GameManager.Instance().onStateChanged += OnStateChanged;
-            GameManager.Instance().onStateFinish += RecordThisRoad;
-            preState = GameManager.Instance().GetState();
-            GameManager.Instance().Register(this);
+            GameManager.Instance._OnGamePaused += OnStateChanged;
+            GameManager.Instance._OnGameResume += RecordThisRoad;
+            preState = GameManager.Instance.RoundState;
+            GameManager.Instance.Add_otherCar(this);
         }
 
         ResetThisCar();
@@ -133,10 +134,10 @@ public class RoarCar : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (null != GameManager.Instance())
+        if (null != GameManager.Instance)
         {
-            GameManager.Instance().Unregister(this);
-            GameManager.Instance().onStateFinish -= RecordThisRoad;
+            GameManager.Instance.Remove_otherCar(this);
+            GameManager.Instance._OnGameResume -= RecordThisRoad;
         }
     }
 
@@ -144,12 +145,12 @@ public class RoarCar : MonoBehaviour
     {
         // Time spent in Train must not count as being stuck, so the idle timer restarts on
         // entering Play.
-        if (preState == GameManager.State.Train && GameManager.Instance().GetState() == GameManager.State.Play)
+        if (preState == GameManager.eRoundState.Ready && GameManager.Instance.RoundState == GameManager.eRoundState.Playing)
         {
             lastSimulateInputTime = Time.time;
         }
 
-        preState = GameManager.Instance().GetState();
+        preState = GameManager.Instance.RoundState;
     }
 
     private void RecordThisRoad()
@@ -173,7 +174,7 @@ public class RoarCar : MonoBehaviour
         }
     }
 
-    private void OnNetEntityCallback(NetEntity entity, NetEntity.EntityType type, int count)
+    private void OnNetEntityCallback(NetEntity entity, NetEntity.DataField type, int count)
     {
         if (null != onGiftCar)
         {
@@ -258,7 +259,7 @@ public class RoarCar : MonoBehaviour
         SetMileage(GetMileage() + Vector3.Distance(transform.position, lastPos));
         lastPos = transform.position;
 
-		if (null == theRoad || null == GameManager.Instance())
+		if (null == theRoad || null == GameManager.Instance)
 		{
 			return;
 		}
@@ -268,7 +269,7 @@ public class RoarCar : MonoBehaviour
 
     void ReloadControl()
     {
-        if (null == GameManager.Instance())
+        if (null == GameManager.Instance)
         {
             return;
         }
@@ -276,22 +277,22 @@ public class RoarCar : MonoBehaviour
         // OnStop in Tutorial sets mustStop before the check below, so the tutorial always brakes
         // in the same frame.
         vehicleController.brakeInput = 0f;
-        GameManager.State gameState = GameManager.Instance().GetState();
+        GameManager.eRoundState gameState = GameManager.Instance.RoundState;
 
-        if (gameState == GameManager.State.Tutorial)
+        if (gameState == GameManager.eRoundState.Goal)
         {
             OnStop();
         }
 
         // This returns before RefreshCarController. Latched inputs and mustStop are not cleared on
         // this path, and steering is not updated.
-        if (mustStop || GameManager.State.Train == gameState)
+        if (mustStop || GameManager.eRoundState.Ready == gameState)
         {
             vehicleController.throttleInput = 0f;
             vehicleController.brakeInput = 1f;
             return;
         }
-        else if (GameManager.State.Play != gameState)
+        else if (GameManager.eRoundState.Playing != gameState)
         {
             return;
         }
@@ -332,7 +333,7 @@ public class RoarCar : MonoBehaviour
             {
                 float maxSpeedKmSec = 10.0f;
 
-                if (GameManager.GetReportTrainingState() == GameManager.TrainingState.Idle)
+                if (GameManager.GameMode == GameManager.eGameSubMode.Story)
                 {
                     maxSpeedKmSec = 5.0f;
                 }
@@ -378,12 +379,12 @@ public class RoarCar : MonoBehaviour
 
     private void UpdateHighVelocityTime()
     {
-        if (null == GameManager.Instance())
+        if (null == GameManager.Instance)
         {
             return;
         }
 
-        if (GameManager.Instance().GetState() != GameManager.State.Play)
+        if (GameManager.Instance.RoundState != GameManager.eRoundState.Playing)
         {
             return;
         }
@@ -791,9 +792,9 @@ public class RoarCar : MonoBehaviour
             int index = -1;
 
             // Only the first critical point whose object matches is reported.
-            for (int i = 0; i < theRoad.criticalPointList.Count; ++i)
+            for (int i = 0; i < theRoad._roadDefinitions.Count; ++i)
             {
-                if (theRoad.criticalPointList[ i ].gameObject == other.gameObject)
+                if (theRoad._roadDefinitions[ i ].gameObject == other.gameObject)
                 {
                     index = i;
                     break;
@@ -904,8 +905,8 @@ public class RoarCar : MonoBehaviour
     {
         SetState(State.Run);
         // Only the state and the pose change. Lap count, mileage and velocity are kept.
-        transform.position = RoadDefinition.Instance().startPoint.position;
-        transform.LookAt(transform.position + RoadDefinition.Instance().startPoint.forward);
+        transform.position = RoadDefinition.Instance._StartPoint.position;
+        transform.LookAt(transform.position + RoadDefinition.Instance._StartPoint.forward);
     }
 
     public void ResetCamera(bool observing)
@@ -936,7 +937,7 @@ public class RoarCar : MonoBehaviour
     {
         // With a CarExpansion present, the hit sound plays only when it reports nitro. Without
         // one, it always plays.
-        if (null != GetCarExpansion() && !GetCarExpansion().WithNitro())
+        if (null != GetCarExpansion() && !GetCarExpansion().HornOn())
         {
             return;
         }
@@ -1033,18 +1034,18 @@ public class RoarCar : MonoBehaviour
 
     public float GetRaceTime()
     {
-        if (GameManager.Instance().GetState() == GameManager.State.Tutorial)
+        if (GameManager.Instance.RoundState == GameManager.eRoundState.Goal)
         {   
             // In Tutorial this is measured up to lapStartTime, not to now. In Train it is always
             // 0.
-            return lapStartTime - GameManager.Instance().GetTutorialWaitStartTime();
+            return lapStartTime - GameManager.Instance.TotalStartTime;
         }
-        else if (GameManager.State.Train == GameManager.Instance().GetState())
+        else if (GameManager.eRoundState.Ready == GameManager.Instance.RoundState)
         {
             return 0.0f;
         }
 
-        return Time.time - GameManager.Instance().GetTutorialWaitStartTime();
+        return Time.time - GameManager.Instance.TotalStartTime;
     }
 
     private float mScore;
@@ -1218,7 +1219,7 @@ public class RoarCar : MonoBehaviour
     {
         if (null != GetCarExpansion())
         {
-            return GetCarExpansion().WithNitro();
+            return GetCarExpansion().HornOn();
         }
 
         return false;
@@ -1228,7 +1229,7 @@ public class RoarCar : MonoBehaviour
     {
         if (null != GetCarExpansion())
         {
-            return GetCarExpansion().WithHighVelocity();
+            return GetCarExpansion().LightsOn();
         }
 
         return false;

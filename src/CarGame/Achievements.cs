@@ -4,82 +4,82 @@ namespace CarGame
 	{
 		public static void ReportAchievement1()
 		{
-			if (!SocialService.IsAuthenticated())
+			if (!쩇.PlayGamesService.IsSignedIn())
 			{
 				return;
 			}
 			
 			string achievementId = "YOUR_ACHIEVEMENT_ID_1";
 			
-			SocialService.ReportProgress(achievementId, OnAchievement1Reported);
+			쩇.PlayGamesService.UnlockAchievement(achievementId, OnAchievement1Reported);
 		}
 		
 		public static void ReportAchievement2()
 		{
-			if (!SocialService.IsAuthenticated())
+			if (!쩇.PlayGamesService.IsSignedIn())
 			{
 				return;
 			}
 			
 			string achievementId = "YOUR_ACHIEVEMENT_ID_2";
 			
-			SocialService.ReportProgress(achievementId, OnAchievement2Reported);
+			쩇.PlayGamesService.UnlockAchievement(achievementId, OnAchievement2Reported);
 		}
 		
 		public static void ReportAchievement3()
 		{
-			if (!SocialService.IsAuthenticated())
+			if (!쩇.PlayGamesService.IsSignedIn())
 			{
 				return;
 			}
 			
 			string achievementId = "YOUR_ACHIEVEMENT_ID_3";
 			
-			SocialService.ReportProgress(achievementId, OnAchievement3Reported);
+			쩇.PlayGamesService.UnlockAchievement(achievementId, OnAchievement3Reported);
 		}
 		
 		public static void ReportAchievement4()
 		{
-			if (!SocialService.IsAuthenticated())
+			if (!쩇.PlayGamesService.IsSignedIn())
 			{
 				return;
 			}
 			
 			string achievementId = "YOUR_ACHIEVEMENT_ID_4";
 			
-			SocialService.ReportProgress(achievementId, OnAchievement4Reported);
+			쩇.PlayGamesService.UnlockAchievement(achievementId, OnAchievement4Reported);
 		}
 		
 		public static void ReportAchievement5()
 		{
-			if (!SocialService.IsAuthenticated())
+			if (!쩇.PlayGamesService.IsSignedIn())
 			{
 				return;
 			}
 			
 			string achievementId = "YOUR_ACHIEVEMENT_ID_5";
 			
-			SocialService.ReportProgress(achievementId, OnAchievement5Reported);
+			쩇.PlayGamesService.UnlockAchievement(achievementId, OnAchievement5Reported);
 		}
 		
 		public static void ReportScore1(long score)
 		{
-			if (!SocialService.IsAuthenticated())
+			if (!쩇.PlayGamesService.IsSignedIn())
 			{
 				return;
 			}
 			
-			SocialService.ReportScore("", score);
+			쩇.PlayGamesService.ReportScore("", score);
 		}
 		
 		public static void ReportScore2(long score)
 		{
-			if (!SocialService.IsAuthenticated())
+			if (!쩇.PlayGamesService.IsSignedIn())
 			{
 				return;
 			}
 			
-			SocialService.ReportScore("", score);
+			쩇.PlayGamesService.ReportScore("", score);
 		}
 		
 		private static void OnAchievement1Reported(bool success)

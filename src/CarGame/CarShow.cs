@@ -76,9 +76,9 @@ public class CarShow : MonoBehaviour
 
     void Update()
     {
-        if (mRoarCar != GameManager.GetInstance().mPlayerCarMain) 
+        if (mRoarCar != GameManager.Instance.PlayingCar) 
         {
-            mRoarCar = GameManager.GetInstance().mPlayerCarMain;
+            mRoarCar = GameManager.Instance.PlayingCar;
             UpdateShowList();
             mtStartTime = 0f;
             mtFenLei = 0;
@@ -140,7 +140,7 @@ public class CarShow : MonoBehaviour
                 Camera cam = mtShowState.cameraMount.GetComponentInChildren<Camera>() as Camera;
                 hasMainCamera = null != cam;
             }
-            mRoarCar.SetShowCameraActive(hasMainCamera);
+            mRoarCar.ResetCamera(hasMainCamera);
         }
 
         mtFenLei = Random.Range(0, PublicShowList.Count);

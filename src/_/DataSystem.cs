@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Bradalin;
 
 namespace 쩇 {
 
@@ -35,10 +36,10 @@ namespace 쩇 {
           string data = parsedData[1];
 
           if (tag == "5") {
-            Money = 쨴.쩇(data, 750);
+            Money = SecureValue.Decrypt(data, 750);
           }
           else if (tag == "6") {
-            List<string> inventory = 쨴.쩻(data);
+            List<string> inventory = SecureValue.DecryptStringList(data);
             ItemCount = inventory.Count;
           }
           values.Add(tag, data);
@@ -54,20 +55,20 @@ namespace 쩇 {
 
       foreach (KeyValuePair<string, string> data in values) {
         if (data.Key == "5") {
-          쨲.쩇(쨴.쩇(data.Value, 750));
+          Settings.setMoney(SecureValue.Decrypt(data.Value, 750));
         }
         else if (data.Key == "6") {
-          쨲.쩇(쨴.쩻(data.Value));
+          Settings.setInventory(SecureValue.DecryptStringList(data.Value));
         }
         else if (data.Key == "7") {
-          쨲.쩇(쨴.쩇(data.Value, string.Empty));
-          쨲.쩎();
+          Settings.setCarConfigs(SecureValue.Decrypt(data.Value, string.Empty));
+          Settings.unpackCarConfigs();
         }
         else if (data.Key == "11") {
-          쨲.쪕(쨴.쩇(data.Value, 0));
+          Settings.setUserTime(SecureValue.Decrypt(data.Value, 0));
         }
       }
-      쨲.쩆();
+      Settings.save();
     }
 
     public static byte[] ToBytes() {
@@ -76,22 +77,22 @@ namespace 쩇 {
 
       combinedString.AppendFormat("{0}:{1}",
                                   "5",
-                                  쨴.쩇(쨲.쩪()));
+                                  SecureValue.Encrypt(Settings.getMoney()));
       combinedString.Append("!");
       combinedString.AppendFormat("{0}:{1}",
                                   "6",
-                                  쨴.쩇(쨲.쨶()));
+                                  SecureValue.Encrypt(Settings.getInventory()));
       combinedString.Append("!");
       // This call runs after entry 6 is written and before the value for tag 7 is read; keep that
       // order.
-      쨲.쨵();
+      Settings.packCarConfigs();
       combinedString.AppendFormat("{0}:{1}",
                                   "7",
-                                  쨴.쩇(쨲.쩾()));
+                                  SecureValue.Encrypt(Settings.getCarConfigs()));
       combinedString.Append("!");
       combinedString.AppendFormat("{0}:{1}",
                                   "11",
-                                  쨴.쩇(쨲.쩢()));
+                                  SecureValue.Encrypt(Settings.getUserTime()));
       // There is no trailing separator; Parse drops empty entries either way.
       string data = combinedString.ToString();
 

@@ -6,7 +6,7 @@ namespace 쩇 {
   /// simulated boost held between 1 and maxBoost.
   /// </summary>
   public class DriftCar : MonoBehaviour {
-    public 쪧 car;
+    public RoarCar car;
     public GameObject turbine;        //Turbine
     public GameObject pulley;         //Pulley
     public float maxBoost = 2.4f;

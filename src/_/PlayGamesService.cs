@@ -14,9 +14,9 @@ namespace 쩇 {
     /// </summary>
     public const string SaveFileName = "driftshow1";
 
-    public static event 쨻 LoadCompleted;
-    public static event 쨻 SaveCompleted;
-    public static event 쨻 Failed;
+    public static event System.Action LoadCompleted;
+    public static event System.Action SaveCompleted;
+    public static event System.Action Failed;
 
     /// <summary>
     /// Each delegate is created once on first use and reused, so repeated calls pass the same

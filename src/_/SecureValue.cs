@@ -22,12 +22,12 @@ namespace 쩇
 
         public static string Encrypt(string value)
         {
-            return 쩀.쩇(value, _key);
+            return StringCipher.Encrypt(value, _key);
         }
 
         public static string Decrypt(string value, string defaultValue)
         {
-            var result = 쩀.쪕(value, _key);
+            var result = StringCipher.Decrypt(value, _key);
 
             // An empty or null result from 쩀.쪕 is treated as failure, so a stored empty string
             // also comes back as defaultValue.

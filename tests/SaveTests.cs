@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using System.IO;
+using Bradalin;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class SaveTests
+{
+    [Fact]
+    public void ProgressSurvivesTheSaveCodecIntoAFreshSettingsState()
+    {
+        PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + ".json");
+        Settings.setMoney(1234);
+        Settings.setInventory(new List<string> { "horn", "lights" });
+        Settings.setCarConfig("G6", "color=red,horn=1,lp=AB 12");
+        Settings.setCarConfig("Mk2", "color=blue");
+        Settings.setUserTime(777);
+
+        byte[] bytes = 쩇.DataSystem.ToBytes();
+
+        PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + ".json");
+        Assert.Equal(0, Settings.getMoney());
+        Assert.True(쩇.DataSystem.Parse(bytes));
+        쩇.DataSystem.Apply();
+
+        PlayerPrefs.FilePath = PlayerPrefs.FilePath; // read back what Apply saved
+        Assert.Equal(1234, Settings.getMoney());
+        Assert.Equal(new List<string> { "horn", "lights" }, Settings.getInventory());
+        Assert.Equal("color=red,horn=1,lp=AB 12", Settings.getCarConfig("G6"));
+        Assert.Equal("color=blue", Settings.getCarConfig("Mk2"));
+        Assert.Equal(777, Settings.getUserTime());
+    }
+}
