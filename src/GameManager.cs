@@ -382,6 +382,8 @@ public class GameManager : MonoBehaviour
         // Game settings.
         Application.targetFrameRate = 60;
         AudioListener.volume = Settings.getVolume();
+        쩇.PlayGamesService.Initialize();
+        쩇.PlayGamesService.SignInSilently();
         
 
         // One checkpoint is enough for LoseRace to finish the round.
@@ -550,6 +552,7 @@ public class GameManager : MonoBehaviour
         _Car.autoSteer = false;
         _Car.onPass += new System.Action<RoarCar>(LoseRace);
         _Car.onResult += _OnGameFinished;
+        _Car.onPassPenalty += new System.Action<RoarCar, int>(AddTimeTAMode);
         _Car.onNitro += _OnGameRestart;
         _Car.transform.position = RoadDefinition.Instance._StartPoint.position;
         _Car.transform.LookAt(_Car.transform.position + RoadDefinition.Instance._StartPoint.forward);

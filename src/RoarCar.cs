@@ -172,6 +172,17 @@ public class RoarCar : MonoBehaviour
         {
             SetResult(true);
         }
+
+        // The ranking counts the registered cars with a higher total score.
+        int ranking = 1;
+        foreach (RoarCar car in GameManager.Instance.OtherCarList)
+        {
+            if (car.GetTotalScore() > GetTotalScore())
+            {
+                ++ranking;
+            }
+        }
+        SetRanking(ranking);
     }
 
     private void OnNetEntityCallback(NetEntity entity, NetEntity.DataField type, int count)
