@@ -68,7 +68,7 @@ public class SteeringWheel : MonoBehaviour {
 		IsPressed = isDown;
 	}
 
-	private void TrackTouch( Vector2 pos ) {
+	private void OnDrag( Vector2 pos ) {
 		touchPos = NGUIMath.ScreenToPixels( UICamera.currentTouch.pos, transform );
 	    float theta = Mathf.Atan2( touchPos.y, touchPos.x );
 	    float degrees = Mathf.Rad2Deg * theta;

@@ -108,12 +108,12 @@ namespace 쩇 {
         if( shifting == false ) {
           // Finds the band speed falls in. Bands 20 and 60 at speed 35 give 37 percent and a boost
           // target of 1 + 0.014 * 37, about 1.52.
-          for( int i = 0; i < gearSpeeds.Length; i++ ) {
+          for( int i = 0; i < gearSpeeds.Length - 1; i++ ) {
             addValue = gearSpeeds[i + 1] - gearSpeeds[i];
             maxValue = speed - gearSpeeds[i];
 
             // Reaching the next gear's speed inside the current band starts a shift.
-            if( speed >= gearSpeeds[gear + 1] && gear == i ) {
+            if( gear == i && speed >= gearSpeeds[gear + 1] ) {
               shifting = true;
             }
 
@@ -131,7 +131,7 @@ namespace 쩇 {
       else {
         // Off throttle, boost relaxes towards 1 and the gear is recomputed from speed.
         boost = Mathf.Lerp(boost, 1, 0.05f);
-        for( int i = 0; i < gearSpeeds.Length; i++ ) {
+        for( int i = 0; i < gearSpeeds.Length - 1; i++ ) {
           gear = i;
           if( speed < gearSpeeds[i + 1] ) {
             break;
