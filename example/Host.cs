@@ -56,10 +56,11 @@ public class Host
         {
             case "wait": Wait(Number(w[1])); break;
             case "hold":
-                KeyCode held = Key(w[1]);
-                Input.SetKey(held, true);
-                Wait(Number(w[2]));
-                Input.SetKey(held, false);
+                float seconds = Number(w[2]);
+                KeyCode[] keys = Array.ConvertAll(w[1].Split('+'), Key);
+                foreach (KeyCode k in keys) Input.SetKey(k, true);
+                Wait(seconds);
+                foreach (KeyCode k in keys) Input.SetKey(k, false);
                 Frame();
                 break;
             case "tap":

@@ -138,7 +138,7 @@ public class CarShow : MonoBehaviour
             if (hasMainCamera) 
             {
                 Camera cam = mtShowState.cameraMount.GetComponentInChildren<Camera>() as Camera;
-                hasMainCamera = null != cam;
+                hasMainCamera = null != cam && cam.gameObject != mMehaniczeskiKomeraSled.gameObject;
             }
             mRoarCar.ResetCamera(hasMainCamera);
         }
