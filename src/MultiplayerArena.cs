@@ -18,6 +18,7 @@ public class MultiplayerArena : MonoBehaviour
 
     private static MultiplayerArena instance;
     private static bool connectionLost = false;
+    private static double? sessionStart;
     private PlayerLeftHandler playerLeftHandler;
 
     public static MultiplayerArena get()
@@ -35,6 +36,7 @@ public class MultiplayerArena : MonoBehaviour
         loginError = DisconnectCause.None;
         kicked = false;
         connectionLost = false;
+        sessionStart = null;
         PhotonNetwork.ConnectUsingSettings("1.0");
     }
 
@@ -99,12 +101,12 @@ public class MultiplayerArena : MonoBehaviour
 
     private static float sessionElapsed()
     {
-        // Until the room's clock is known, no time of the session has passed.
-        if (null == PhotonNetwork.room || null == PhotonNetwork.room.customProperties[SessionStartKey])
+        // The room's clock is kept after leaving the room; until it is known, no time has passed.
+        if (null != PhotonNetwork.room && null != PhotonNetwork.room.customProperties[SessionStartKey])
         {
-            return 0.0f;
+            sessionStart = (double)PhotonNetwork.room.customProperties[SessionStartKey];
         }
-        return (float)(PhotonNetwork.time - (double)PhotonNetwork.room.customProperties[SessionStartKey]);
+        return sessionStart.HasValue ? (float)(PhotonNetwork.time - sessionStart.Value) : 0.0f;
     }
 
     /// <summary>
