@@ -24,15 +24,10 @@ namespace GoogleMobileAds.Api
     {
         /// <summary>Host: every banner made, newest last.</summary>
         public static readonly List<BannerView> All = new List<BannerView>();
-        public string AdUnitId { get; private set; }
         public bool IsLoaded { get; private set; }
         public bool IsShown { get; private set; }
 
-        public BannerView(string adUnitId, AdSize size, AdPosition position)
-        {
-            AdUnitId = adUnitId;
-            All.Add(this);
-        }
+        public BannerView(string adUnitId, AdSize size, AdPosition position) { All.Add(this); }
 
         public void LoadAd(AdRequest request) { IsLoaded = true; IsShown = true; }
         public void Show() { IsShown = true; }
@@ -44,15 +39,10 @@ namespace GoogleMobileAds.Api
         /// <summary>Host: every interstitial made, newest last.</summary>
         public static readonly List<InterstitialAd> All = new List<InterstitialAd>();
         bool loaded;
-        public string AdUnitId { get; private set; }
         public int TimesShown { get; private set; }
         public event EventHandler<EventArgs> AdClosed;
 
-        public InterstitialAd(string adUnitId)
-        {
-            AdUnitId = adUnitId;
-            All.Add(this);
-        }
+        public InterstitialAd(string adUnitId) { All.Add(this); }
 
         public void LoadAd(AdRequest request) { loaded = true; }
         public bool IsLoaded() { return loaded; }

@@ -78,7 +78,6 @@ namespace GooglePlayGames
         class Metadata : ISavedGameMetadata
         {
             public string Filename { get; set; }
-            public string Description { get; set; }
         }
 
         class SavedGameClient : ISavedGameClient
@@ -111,8 +110,7 @@ namespace GooglePlayGames
             {
                 SavedGameRequestStatus status = Status(platform);
                 if (status == SavedGameRequestStatus.Success) slots[metadata.Filename] = (byte[])data.Clone();
-                callback(status, status == SavedGameRequestStatus.Success
-                    ? new Metadata { Filename = metadata.Filename, Description = update.Description } : null);
+                callback(status, status == SavedGameRequestStatus.Success ? metadata : null);
             }
         }
     }
@@ -139,7 +137,6 @@ namespace GooglePlayGames.BasicApi.SavedGame
     public interface ISavedGameMetadata
     {
         string Filename { get; }
-        string Description { get; }
     }
 
     public interface ISavedGameClient
@@ -153,13 +150,10 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
     public struct SavedGameMetadataUpdate
     {
-        public string Description { get; private set; }
-
         public class Builder
         {
-            string description;
-            public Builder WithUpdatedDescription(string value) { description = value; return this; }
-            public SavedGameMetadataUpdate Build() { return new SavedGameMetadataUpdate { Description = description }; }
+            public Builder WithUpdatedDescription(string value) { return this; }
+            public SavedGameMetadataUpdate Build() { return new SavedGameMetadataUpdate(); }
         }
     }
 }

@@ -8,14 +8,10 @@ public class UIWidget : MonoBehaviour
 {
     public Color color = Color.white;
     public int width = 100;
-    public int height = 100;
     public float alpha { get { return color.a; } set { color.a = value; } }
 }
 
-public class UISprite : UIWidget
-{
-    public string spriteName;
-}
+public class UISprite : UIWidget { }
 
 public class UILabel : UIWidget
 {
@@ -30,8 +26,7 @@ public class EventDelegate
 public abstract class UITweener : MonoBehaviour
 {
     public float duration = 1f;
-    public bool ignoreTimeScale = true;
-    public float tweenFactor;
+    float tweenFactor;
     readonly List<EventDelegate.Callback> onFinished = new List<EventDelegate.Callback>();
     float direction = 1f;
 
@@ -57,8 +52,7 @@ public abstract class UITweener : MonoBehaviour
 
     void Update()
     {
-        float delta = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-        tweenFactor = Mathf.Clamp01(tweenFactor + direction * (duration > 0f ? delta / duration : 1f));
+        tweenFactor = Mathf.Clamp01(tweenFactor + direction * (duration > 0f ? Time.unscaledDeltaTime / duration : 1f));
         OnUpdate(tweenFactor);
         if ((direction > 0f && tweenFactor >= 1f) || (direction < 0f && tweenFactor <= 0f))
         {

@@ -49,17 +49,13 @@ public class PhotonPlayer
         foreach (var kv in properties) customProperties[kv.Key] = kv.Value;
     }
 
-    public override string ToString() { return name; }
 }
 
 public class Room
 {
     internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
-    internal PhotonPlayer master;
-    public string name { get; internal set; }
     public Hashtable customProperties { get; private set; }
-    public int playerCount { get { return players.Count; } }
-    internal Room(string name) { this.name = name; customProperties = new Hashtable(); }
+    internal Room() { customProperties = new Hashtable(); }
 
     public void SetCustomProperties(Hashtable properties)
     {
@@ -72,9 +68,7 @@ public static class PhotonNetwork
     public static PhotonPlayer player { get; internal set; } = new PhotonPlayer(-1, string.Empty);
     public static PeerState connectionStateDetailed { get; internal set; }
     public static Room room { get { return inRoom ? PhotonServer.room : null; } }
-    public static bool connected { get { return connectionStateDetailed != PeerState.Disconnected; } }
     public static bool inRoom { get { return connectionStateDetailed == PeerState.Joined; } }
-    public static bool isMasterClient { get { return inRoom && PhotonServer.room.master == player; } }
     public static string playerName { get { return player.name; } set { player.name = value; } }
     /// <summary>The server's clock in seconds; here the host's real time.</summary>
     public static double time { get { return Time.realtimeSinceStartup; } }
@@ -103,7 +97,6 @@ public static class PhotonNetwork
         player.ID = PhotonServer.NextId();
         PhotonPlayer.known[player.ID] = player;
         r.players.Add(player);
-        if (r.master == null) r.master = player;
         connectionStateDetailed = PeerState.Joined;
         PhotonServer.Broadcast("OnJoinedRoom", null);
         return true;
@@ -113,7 +106,6 @@ public static class PhotonNetwork
     {
         if (!inRoom) return false;
         PhotonServer.room.players.Remove(player);
-        if (PhotonServer.room.master == player) PhotonServer.room.master = PhotonServer.room.players.FirstOrDefault();
         connectionStateDetailed = PeerState.ConnectedToMaster;
         PhotonServer.Broadcast("OnLeftRoom", null);
         return true;
@@ -161,7 +153,7 @@ public static class PhotonServer
     public static DisconnectCause RefuseConnections;
 
     internal static int NextId() { return ++lastId; }
-    internal static Room OpenRoom() { return room ?? (room = new Room("room1")); }
+    internal static Room OpenRoom() { return room ?? (room = new Room()); }
 
     internal static void Broadcast(string message, object arg)
     {
@@ -175,7 +167,6 @@ public static class PhotonServer
         var p = new PhotonPlayer(NextId(), name);
         PhotonPlayer.known[p.ID] = p;
         r.players.Add(p);
-        if (r.master == null) r.master = p;
         if (PhotonNetwork.inRoom) Broadcast("OnPhotonPlayerConnected", p);
         return p;
     }
@@ -189,7 +180,6 @@ public static class PhotonServer
     public static void Leave(PhotonPlayer p)
     {
         room.players.Remove(p);
-        if (room.master == p) room.master = room.players.FirstOrDefault();
         if (!PhotonNetwork.inRoom) return;
         Broadcast("OnPhotonPlayerDisconnected", p);
         foreach (PhotonView view in UnityEngine.Object.FindObjectsOfType<PhotonView>())

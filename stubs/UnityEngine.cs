@@ -18,7 +18,6 @@ namespace UnityEngine
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
         public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-        public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
         public override string ToString() { return string.Format("({0:F2}, {1:F2})", x, y); }
@@ -28,7 +27,6 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) : this(x, y, 0) { }
         public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
         public static Vector3 one { get { return new Vector3(1, 1, 1); } }
         public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
@@ -132,7 +130,6 @@ namespace UnityEngine
             }
             return q;
         }
-        public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 
         public static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
 
@@ -282,7 +279,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) { Console.Error.WriteLine(message); }
         public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); Engine.Errors.Add(Convert.ToString(message)); }
         public static void LogException(Exception e) { LogError(e.ToString()); }
@@ -419,11 +415,9 @@ namespace UnityEngine
         public Transform transform { get { return go.transform; } }
         public override string name { get { return go.name; } set { go.name = value; } }
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return go.GetComponent(type); }
         public T[] GetComponents<T>() { return go.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
         public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-        public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
     }
 
     public class Behaviour : Component
@@ -474,7 +468,7 @@ namespace UnityEngine
         public void StopAllCoroutines() { foreach (var co in coroutines) co.done = true; coroutines.Clear(); }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
         Transform parentValue;
@@ -516,7 +510,6 @@ namespace UnityEngine
         public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } }
         public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
 
         public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -524,16 +517,13 @@ namespace UnityEngine
             Vector3 v = Quaternion.Inverse(rotation) * (p - position), s = lossyScale;
             return new Vector3(v.x / s.x, v.y / s.y, v.z / s.z);
         }
+        public Transform Find(string childName) { return children.FirstOrDefault(c => c.name == childName); }
         public void LookAt(Transform target) { LookAt(target.position); }
         public void LookAt(Vector3 worldPosition)
         {
             Vector3 dir = worldPosition - position;
             if (dir.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(dir, Vector3.up);
         }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
-        public Transform Find(string childName) { return children.FirstOrDefault(c => c.name == childName); }
-        public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
     }
 
     public class AudioClip : Object { }
@@ -573,7 +563,6 @@ namespace UnityEngine
             foreach (var kv in source.colors) colors[kv.Key] = kv.Value;
             foreach (var kv in source.floats) floats[kv.Key] = kv.Value;
         }
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public void SetColor(string property, Color value) { colors[property] = value; }
         public Color GetColor(string property) { Color c; return colors.TryGetValue(property, out c) ? c : Color.white; }
         public void SetFloat(string property, float value) { floats[property] = value; }
@@ -589,7 +578,6 @@ namespace UnityEngine
         {
             get { return instanced ?? (instanced = sharedMaterials.Select(m => new Material(m)).ToArray()); }
         }
-        public Material material { get { return materials[0]; } }
     }
 
     public class LensFlare : Behaviour
@@ -598,25 +586,16 @@ namespace UnityEngine
         public Color color = Color.white;
     }
 
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Acceleration, VelocityChange }
 
     /// <summary>Holds the body's state; the host moves it (no physics runs here).</summary>
     public class Rigidbody : Component
     {
         public Vector3 velocity;
         public bool isKinematic;
-        public float mass = 1f;
         public void AddRelativeForce(Vector3 force, ForceMode mode)
         {
-            if (isKinematic) return;
-            Vector3 f = transform.rotation * force;
-            switch (mode)
-            {
-                case ForceMode.Force: velocity += f * (Time.fixedDeltaTime / mass); break;
-                case ForceMode.Acceleration: velocity += f * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += f / mass; break;
-                default: velocity += f; break;
-            }
+            if (!isKinematic) velocity += transform.rotation * force * (mode == ForceMode.Acceleration ? Time.fixedDeltaTime : 1f);
         }
     }
 
@@ -630,14 +609,12 @@ namespace UnityEngine
     {
         public Collision(Collider other) { collider = other; }
         public Collider collider { get; private set; }
-        public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
     }
 
     public class AsyncOperation : YieldInstruction
     {
         internal string levelName;
         public float progress { get; internal set; }
-        public bool isDone { get; internal set; }
     }
 
     public static class Application
@@ -655,7 +632,6 @@ namespace UnityEngine
             loading.Add(op);
             return op;
         }
-        public static void LoadLevel(string levelName) { Engine.LoadScene(levelName); }
         public static void Quit() { quitRequested = true; PlayerPrefs.Save(); }
 
         // A blank 1x1 picture: nothing is rendered here.
@@ -689,8 +665,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteAll() { Values.Clear(); }
         public static void Save() { if (values != null) File.WriteAllText(filePath, System.Text.Json.JsonSerializer.Serialize(values)); }
         public static void SetString(string key, string value) { Values[key] = value; }
         public static string GetString(string key, string defaultValue) { string v; return Values.TryGetValue(key, out v) ? v : defaultValue; }
@@ -820,7 +794,6 @@ namespace UnityEngine
                 {
                     Application.loading.Remove(op);
                     op.progress = 1f;
-                    op.isDone = true;
                     LoadScene(op.levelName);
                     break;
                 }
