@@ -313,7 +313,6 @@ namespace UnityEngine
         public static Object Instantiate(Object original) { return Cloner.Instantiate(original); }
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
         public static void Destroy(Object obj, float delay) { if (obj) Engine.ScheduleDestroy(obj, Time.time + delay); }
-        public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
         public static T[] FindObjectsOfType<T>() where T : Object
         {
