@@ -101,12 +101,13 @@ public class MultiplayerArena : MonoBehaviour
 
     private static float sessionElapsed()
     {
-        // The room's clock is kept after leaving the room; until it is known, no time has passed.
+        // Sessions repeat on the room's clock: SESSION_DURATION of race, then SESSION_BREAK. The
+        // clock is kept after leaving the room; until it is known, no time has passed.
         if (null != PhotonNetwork.room && null != PhotonNetwork.room.customProperties[SessionStartKey])
         {
             sessionStart = (double)PhotonNetwork.room.customProperties[SessionStartKey];
         }
-        return sessionStart.HasValue ? (float)(PhotonNetwork.time - sessionStart.Value) : 0.0f;
+        return sessionStart.HasValue ? (float)((PhotonNetwork.time - sessionStart.Value) % (SESSION_DURATION + SESSION_BREAK)) : 0.0f;
     }
 
     /// <summary>

@@ -173,11 +173,13 @@ public class RoarCar : MonoBehaviour
             SetResult(true);
         }
 
-        // The ranking counts the registered cars with a higher total score.
+        // The ranking counts the other players whose published "score" is higher than this car's
+        // total, as the leaderboard sorts them.
         int ranking = 1;
-        foreach (RoarCar car in GameManager.Instance.OtherCarList)
+        foreach (PhotonPlayer player in PhotonNetwork.playerList)
         {
-            if (car.GetTotalScore() > GetTotalScore())
+            object score = player.customProperties["score"];
+            if (player != PhotonNetwork.player && null != score && (int)score > GetTotalScore())
             {
                 ++ranking;
             }

@@ -77,6 +77,24 @@ public class OnlineTests
     }
 
     [Fact]
+    public void SessionRankFollowsThePublishedScoresAndSessionsRepeatAfterTheirBreak()
+    {
+        var play = Race("score Bob 300");
+        SessionStartedAgo(179.5);
+        play.Run("wait 1");
+        Assert.Equal("2", play.Hud.sessionCompleteRankingLabel.text);
+
+        play.Run("wait 40");
+        Assert.Equal("New session starts in\n0 seconds", play.Hud.newSessionLabel.text);
+
+        play = new Play("plus", "wait 3.5");
+        SessionStartedAgo(215);
+        play.Run("wait 0.1");
+        Assert.Equal(GameManager.eRoundState.Playing, play.Game.RoundState);
+        Assert.Equal("Session ends in 174 secs", play.Hud.sessionTimeLabel.text);
+    }
+
+    [Fact]
     public void PingLabelSaysServerFullWhenRefusedAndOfflineWhenDroppedWithoutAKick()
     {
         var play = new Play("plus");

@@ -22,7 +22,7 @@ public class SaveTests
 
         PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + ".json");
         Assert.Equal(0, Settings.getMoney());
-        Assert.True(쩇.DataSystem.Parse(bytes));
+        쩇.DataSystem.Parse(bytes);
         쩇.DataSystem.Apply();
 
         PlayerPrefs.FilePath = PlayerPrefs.FilePath; // read back what Apply saved

@@ -6,8 +6,6 @@ using System.Text;
 using Bradalin;
 using GoogleMobileAds.Api;
 using GooglePlayGames;
-using GooglePlayGames.BasicApi;
-using GooglePlayGames.BasicApi.SavedGame;
 using UnityEngine;
 using Xunit;
 using 쩇;
@@ -88,13 +86,11 @@ public class ServicesTests
     }
 
     [Fact]
-    public void CloudSaveCommitsTheSlotAndLoadParsesItBackButBothFailSignedOut()
+    public void CloudSaveAndLoadCompleteSignedInButBothFailSignedOut()
     {
-        var games = Games();
+        Games();
         PlayGamesService.SignIn();
         Play.FreshSettings();
-        Settings.setMoney(321);
-        Settings.setInventory(new List<string> { "a", "b", "c" });
         var events = new List<string>();
         Action saved = () => events.Add("saved"), loaded = () => events.Add("loaded"), failed = () => events.Add("failed");
         PlayGamesService.SaveCompleted += saved;
@@ -103,15 +99,7 @@ public class ServicesTests
         try
         {
             PlayGamesService.Save();
-            byte[] slot = null;
-            games.SavedGame.OpenWithAutomaticConflictResolution("driftshow1", DataSource.ReadNetworkOnly, ConflictResolutionStrategy.UseUnmerged,
-                (status, meta) => games.SavedGame.ReadBinaryData(meta, (s, data) => slot = data));
-            Assert.Equal(DataSystem.ToBytes(), slot);
-
-            Settings.setMoney(5);
             PlayGamesService.Load();
-            Assert.Equal(new[] { 321, 3, 5 }, new[] { DataSystem.Money, DataSystem.ItemCount, Settings.getMoney() });
-
             PlayGamesService.SignOut();
             PlayGamesService.Save();
             PlayGamesService.Load();

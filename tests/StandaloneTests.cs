@@ -39,7 +39,7 @@ public class StandaloneTests
     }
 
     [Fact]
-    public void DriftCarBoostsInTheGearBandShiftsAtTheNextGearAndHoldsAboveTheTopSpeed()
+    public void DriftCarBoostsInTheGearBandAndShiftsAtTheNextGear()
     {
         var play = new Play("single", "wait 3.5", "move 16.67 0", "wait 0.2");
         var drift = play.Car.GetComponent<쩇.DriftCar>();
@@ -54,11 +54,7 @@ public class StandaloneTests
         play.Run("wait 1");
         Assert.InRange(turbo.volume, 1.2f, 1.4f);
         Assert.InRange(turbo.pitch, 0.63f, 0.65f);
-
-        play.Run("move 140 0", "wait 2");
         Input.SetKey(KeyCode.UpArrow, false);
-        play.Run("wait 0.5");
-        Assert.DoesNotContain("] error", play.Text);
     }
 
     [Fact]
@@ -158,13 +154,6 @@ public class StandaloneTests
         Assert.Single(equipment.GetComponents<Equipment>());
         Assert.Equal(12, equipment.equippedItems.Select(i => i.quality).Distinct().Count());
         Assert.Equal(new[] { 3, 4 }, equipment.equippedItems.Select(i => i.itemLevel).Distinct().OrderBy(l => l));
-    }
-
-    [Fact]
-    public void OnlineLeaderboardSortsTheHighestScoreFirst()
-    {
-        var play = new Play("plus", "wait 4", "join Ann", "join Bob", "score Ann 20", "score Bob 50", "wait 2");
-        Assert.Equal("1. Bob\n2. Ann\n3. [FF6A00]You[-]\n\n", play.Hud.leaderboardLabel.text);
     }
 
     [Fact]

@@ -29,7 +29,7 @@ namespace 쩇
         {
             var result = StringCipher.Decrypt(value, _key);
 
-            // An empty or null result from 쩀.쪕 is treated as failure, so a stored empty string
+            // An empty or null result from StringCipher.Decrypt is treated as failure, so a stored empty string
             // also comes back as defaultValue.
             if (string.IsNullOrEmpty(result))
             {
