@@ -386,8 +386,8 @@ public class GameManager : MonoBehaviour
         쩇.PlayGamesService.SignInSilently();
         
 
-        // One checkpoint is enough for LoseRace to finish the round.
-        MaxCheckpointCount = 1;
+        // LoseRace finishes the round after Round_Total laps.
+        MaxCheckpointCount = Round_Total;
 
         if (GameMode == eGameSubMode.Story)
         {
@@ -454,7 +454,7 @@ public class GameManager : MonoBehaviour
     public static void Resume()
     {
         // Resume
-        Time.timeScale = 1.3f;
+        Time.timeScale = 1.0f;
     }
 
     public void CreateMyCar(string name)

@@ -491,7 +491,7 @@ public class GuiInGame : MonoBehaviour {
 							int timeLeft = MultiplayerArena.getTimeLeft ();
 							
 							if (timeLeft > 30)
-								timeLeft = 0;
+								timeLeft = 30;
 							// some delay in data of waiting time is given to users. so dont show more than 30 sec
 							newSessionLabel.text = string.Format ("New session starts in\n{0} seconds", timeLeft);
 							

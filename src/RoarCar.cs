@@ -137,6 +137,7 @@ public class RoarCar : MonoBehaviour
         if (null != GameManager.Instance)
         {
             GameManager.Instance.Remove_otherCar(this);
+            GameManager.Instance._OnGamePaused -= OnStateChanged;
             GameManager.Instance._OnGameResume -= RecordThisRoad;
         }
     }
@@ -159,12 +160,14 @@ public class RoarCar : MonoBehaviour
         {
             float time = Time.time - highVelocityStartTime;
             SetAchievementHighVelocityTime(GetAchievementHighVelocityTime() + time);
+            highVelocityStartTime = -1.0f;
         }
 
         if (GetVelocityKph() >= 100.0f && highestVelocityStartTime > 0.0f)
         {
             float time = Time.time - highestVelocityStartTime;
             SetAchievementHighestHighVelocityTime(GetAchievementHighestHighVelocityTime() + time);
+            highestVelocityStartTime = -1.0f;
         }
 
         // At the end of a state, a drift still in progress is banked as a win.
@@ -297,12 +300,13 @@ public class RoarCar : MonoBehaviour
             OnStop();
         }
 
-        // This returns before RefreshCarController. Latched inputs and mustStop are not cleared on
-        // this path, and steering is not updated.
+        // This returns before RefreshCarController. Latched inputs are not cleared on this path, and
+        // steering is not updated; mustStop is, so one OnStop brakes for one frame.
         if (mustStop || GameManager.eRoundState.Ready == gameState)
         {
             vehicleController.throttleInput = 0f;
             vehicleController.brakeInput = 1f;
+            mustStop = false;
             return;
         }
         else if (GameManager.eRoundState.Playing != gameState)
@@ -920,6 +924,8 @@ public class RoarCar : MonoBehaviour
         // Only the state and the pose change. Lap count, mileage and velocity are kept.
         transform.position = RoadDefinition.Instance._StartPoint.position;
         transform.LookAt(transform.position + RoadDefinition.Instance._StartPoint.forward);
+        // lastPos follows the pose, so the jump adds no mileage.
+        lastPos = transform.position;
     }
 
     public void ResetCamera(bool observing)

@@ -43,7 +43,7 @@ public class SmoothFollowCS : MonoBehaviour
         // Following is skipped while shaking. With deltaTime 0 the shake ends instead of freezing.
         if (shakeTime > 0 && Time.deltaTime > 0)
         {
-            transform.localPosition = shakeOrigin + Random.insideUnitSphere * shakeAmount;
+            transform.position = shakeOrigin + Random.insideUnitSphere * shakeAmount;
             shakeTime -= Time.deltaTime * shakeSpeed;
             return;
         }

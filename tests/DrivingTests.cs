@@ -8,8 +8,10 @@ public class DrivingTests
 {
     static Play Race(params string[] script)
     {
-        return new Play("single", new[] { "wait 3" }.Concat(script).ToArray());
+        return new Play("single", new[] { "wait 3.2" }.Concat(script).ToArray());
     }
+
+    static readonly string[] Lap = { "cross back", "wait 0.1", "cross pass", "wait 0.1", "cross goal" };
 
     static void Keys(bool down, params KeyCode[] keys)
     {
@@ -91,18 +93,21 @@ public class DrivingTests
         Pedals(p, "wait 0", 0f, 0.5f);
         p.Car.SetEmergencyStop(0.1f);
         Pedals(p, "wait 0", 1f, 0f);
+        p.Car.OnStop();
+        Pedals(p, "wait 0", 0f, 1f);
+        Pedals(p, "wait 0", 1f, 0f);
     }
 
     [Fact]
     public void StuckCarReturnsToStartAfterTwoSecondsOnlyUnderAutoSteer()
     {
-        var p = Race("move 10 0", "wait 0.5", "move 0 0", "wait 2.5");
+        var p = Race("move 10 0", "wait 0.6", "move 0 0", "wait 2.5");
         var t = p.Car.transform;
         Assert.True(t.position.z > 5f);
         p.Car.autoSteer = true;
-        p.Run("move 10 0", "wait 0.5", "move 0.2 0", "wait 1.5");
+        p.Run("move 10 0", "wait 0.5", "move 0.2 0", "wait 1.9");
         Assert.True(t.position.z > 10f);
-        p.Run("wait 0.1");
+        p.Run("wait 0.2");
         Assert.Equal(0f, t.position.z, 1);
     }
 
@@ -161,15 +166,17 @@ public class DrivingTests
         p.Run("cross checkpoint 2");
         Assert.Equal(2, index);
         Assert.Equal(0, p.Car.GetPassTimes());
-        p.Run("cross back", "wait 0.1", "cross pass", "wait 0.1", "cross goal");
-        float first = Time.time;
+        p.Run(Lap);
         Assert.Equal(1, p.Car.GetPassTimes());
+        Assert.Equal(GameManager.eRoundState.Playing, p.Game.RoundState);
+        p.Run(Lap);
+        float second = Time.time;
+        p.Run(Lap);
+        Assert.Equal(3, p.Car.GetPassTimes());
+        Assert.Equal(Time.time - second, p.Car.GetLapTime(), 3);
         Assert.Equal(GameManager.eRoundState.Goal, p.Game.RoundState);
         Keys(true, KeyCode.UpArrow);
         Pedals(p, "cross goal", 0f, 1f);
-        p.Run("cross back", "wait 0.1", "cross pass", "wait 0.1", "cross goal");
-        Assert.Equal(2, p.Car.GetPassTimes());
-        Assert.Equal(Time.time - first, p.Car.GetLapTime(), 3);
     }
 
     [Fact]
@@ -187,8 +194,8 @@ public class DrivingTests
         Assert.Equal("R", p.Hud.directionLabel.text);
         Assert.Equal(150 * Time.deltaTime, car.GetAchievementHighVelocityTime(), 2);
         Assert.Equal(60 * Time.deltaTime, car.GetAchievementHighestHighVelocityTime(), 2);
-        p.Run("move 12 0", "wait 1", "cross back", "wait 0.1", "cross pass", "wait 0.1", "cross goal");
-        Assert.True(car.GetAchievementHighVelocityTime() > 4.5f);
+        p.Run("move 12 0", "wait 1").Run(Lap).Run(Lap).Run(Lap);
+        Assert.True(car.GetAchievementHighVelocityTime() > 3.5f);
         Assert.Equal((int)car.GetAchievementHighVelocityTime(), Settings.getUserTime());
     }
 

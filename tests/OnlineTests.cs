@@ -40,7 +40,7 @@ public class OnlineTests
     [Fact]
     public void RaceJoinsARoomShowsOnlineAndCountsTheRoomsSessionClock()
     {
-        var play = new Play("plus", "wait 0.5");
+        var play = new Play("plus", "wait 0.6");
         Assert.True(PhotonNetwork.inRoom);
         Assert.Equal("Online", play.Hud.pingLabel.text);
         Assert.False(play.Hud.sessionTimeLabel.gameObject.activeSelf);
@@ -85,7 +85,7 @@ public class OnlineTests
         Assert.Equal("2", play.Hud.sessionCompleteRankingLabel.text);
 
         play.Run("wait 40");
-        Assert.Equal("New session starts in\n0 seconds", play.Hud.newSessionLabel.text);
+        Assert.Equal("New session starts in\n30 seconds", play.Hud.newSessionLabel.text);
 
         play = new Play("plus", "wait 3.5");
         SessionStartedAgo(215);
@@ -125,9 +125,9 @@ public class OnlineTests
     [Fact]
     public void NewLeaderIsAnnouncedOnlyAfterTenSecondsWithOthersIn()
     {
-        var play = new Play("plus", "wait 0.5", "join Bob", "score Bob 10", "wait 6");
+        var play = new Play("plus", "wait 0.5", "join Bob", "score Bob 10", "wait 9");
         Assert.False(play.Hud.leaderSwitchMessage.gameObject.activeSelf);
-        play.Run("wait 2.5");
+        play.Run("wait 1");
         Assert.Equal("Bob takes the lead!", play.Hud.leaderSwitchMessage.text);
 
         play.Run("leave Bob", "wait 5");
@@ -169,18 +169,18 @@ public class OnlineTests
         play.Run("send Bob InvitationAccepted 0", "wait 0.1");
         Assert.Equal("Opponent accepted duel!", play.Hud.duelStatusLabel.text);
         Assert.Equal("3", play.Hud.countdownLabel.text);
-        play.Run("wait 2.4", "send Bob DuelScore 100", "wait 0.1");
+        play.Run("wait 3.4", "send Bob DuelScore 100", "wait 0.1");
         Assert.Equal("In duel", play.Hud.duelStatusLabel.text);
         Assert.Equal(NetEntity.State.Dueling, State(play));
         Assert.Equal("Bob\n100", play.Hud.opponentDuelScoreLabel.text);
 
-        play.Run("wait 34");
+        play.Run("wait 44");
         Assert.True(play.Hud.timerObject.activeSelf);
         play.Run("wait 0.7");
         Assert.Equal("Bob DuelFinished 0", Sent());
         play.Run("send Bob DuelFinished 120", "wait 0.1");
         Assert.Equal("You lost!", play.Hud.duelResultLabel.text);
-        play.Run("wait 2.4");
+        play.Run("wait 3.1");
         Assert.Equal(NetEntity.State.Ready, State(play));
         Assert.False(play.Hud.duelStatusContainer.activeSelf);
     }
@@ -193,7 +193,7 @@ public class OnlineTests
         play.Run("press confirmationOkButton");
         Assert.Equal("Bob InvitationAccepted 0", Sent());
         Assert.Equal("3", play.Hud.countdownLabel.text);
-        play.Run("wait 2.5", "send Bob DuelFinished 0", "wait 0.1");
+        play.Run("wait 3.1", "send Bob DuelFinished 0", "wait 0.1");
         Assert.Equal("Draw!", play.Hud.duelResultLabel.text);
     }
 
@@ -216,14 +216,14 @@ public class OnlineTests
         Assert.Equal("Duel request sent", play.Hud.duelStatusLabel.text);
         play.Run("send Bob InvitationRejected 0", "wait 0.1");
         Assert.Equal("Opponent rejected duel!", play.Hud.duelStatusLabel.text);
-        play.Run("wait 1.6");
+        play.Run("wait 2.1");
         Assert.Equal(NetEntity.State.Ready, State(play));
 
-        play.Run("press duelButtonSprite", "wait 6");
+        play.Run("press duelButtonSprite", "wait 7.9");
         Assert.Equal("Duel request sent", play.Hud.duelStatusLabel.text);
-        play.Run("wait 0.3");
+        play.Run("wait 0.2");
         Assert.Equal("Duel canceled", play.Hud.duelStatusLabel.text);
-        play.Run("wait 1.6");
+        play.Run("wait 2.1");
         Assert.Equal(NetEntity.State.Ready, State(play));
         Assert.False(play.Hud.duelStatusContainer.activeSelf);
     }

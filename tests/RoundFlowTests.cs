@@ -25,7 +25,9 @@ public class RoundFlowTests
         Assert.Equal(1, play.Hud.bing.timesPlayed);
         Assert.Equal(60f, play.Game.TA_TotalStartTime);
 
-        play.Run("wait 46");
+        play.Run("wait 56");
+        Assert.Equal(GameManager.eRoundState.Playing, play.Game.RoundState);
+        play.Run("wait 4");
         Assert.Equal(GameManager.eRoundState.Goal, play.Game.RoundState);
         Assert.True(play.Hud.raceCompleteTimeUpLabel.gameObject.activeInHierarchy);
         Assert.Equal(0, Settings.getMoney());
@@ -51,10 +53,11 @@ public class RoundFlowTests
     }
 
     [Fact]
-    public void ALapFinishesTheRoundWithItsResultsStarsAndUserTime()
+    public void ThreeLapsFinishTheRoundWithItsResultsStarsAndUserTime()
     {
         Play.FreshSettings();
-        var play = Racing().Run("move 15 6", "wait 2", "move 15 0.5", "wait 0.5", "cross back", "wait 0.1", "cross pass", "wait 0.1", "cross goal");
+        string[] lap = { "cross back", "wait 0.1", "cross pass", "wait 0.1", "cross goal" };
+        var play = Racing().Run("move 15 6", "wait 2", "move 15 0.5", "wait 0.5").Run(lap).Run(lap).Run(lap);
         float total = play.Car.GetTotalScore();
         Assert.True(total > 1000f);
         Assert.Equal(GameManager.eRoundState.Goal, play.Game.RoundState);

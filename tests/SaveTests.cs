@@ -14,7 +14,7 @@ public class SaveTests
         PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + ".json");
         Settings.setMoney(1234);
         Settings.setInventory(new List<string> { "horn", "lights" });
-        Settings.setCarConfig("G6", "color=red,horn=1,lp=AB 12");
+        Settings.setCarConfig("G6", "color=red,horn=1,lp=12가 3456");
         Settings.setCarConfig("Mk2", "color=blue");
         Settings.setUserTime(777);
 
@@ -28,7 +28,7 @@ public class SaveTests
         PlayerPrefs.FilePath = PlayerPrefs.FilePath; // read back what Apply saved
         Assert.Equal(1234, Settings.getMoney());
         Assert.Equal(new List<string> { "horn", "lights" }, Settings.getInventory());
-        Assert.Equal("color=red,horn=1,lp=AB 12", Settings.getCarConfig("G6"));
+        Assert.Equal("color=red,horn=1,lp=12가 3456", Settings.getCarConfig("G6"));
         Assert.Equal("color=blue", Settings.getCarConfig("Mk2"));
         Assert.Equal(777, Settings.getUserTime());
     }

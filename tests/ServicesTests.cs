@@ -12,7 +12,8 @@ using 쩇;
 
 public class ServicesTests
 {
-    static readonly string[] Lap = { "move 20 5", "wait 2", "move 20 0", "wait 1", "cross back", "wait 0.2", "cross pass", "wait 0.2", "cross goal" };
+    static readonly string[] Laps = new[] { "move 20 5", "wait 2", "move 20 0", "wait 1" }
+        .Concat(Enumerable.Repeat(new[] { "cross back", "wait 0.2", "cross pass", "wait 0.2", "cross goal" }, 3).SelectMany(lap => lap)).ToArray();
 
     static PlayGamesPlatform Games()
     {
@@ -37,7 +38,7 @@ public class ServicesTests
     {
         new Play("garage", "wait 0.5");
         Race(new[] { "wait 3.5", "tap C", "tap P", "press optionsButtonWidget", "press controlTypeToggle", "press musicToggle",
-                     "press duelsToggle", "press optionsCloseSprite", "tap Escape", "wait 3.5" }.Concat(Lap).ToArray());
+                     "press duelsToggle", "press optionsCloseSprite", "tap Escape", "wait 3.5" }.Concat(Laps).ToArray());
         int money = Settings.getMoney(), userTime = Settings.getUserTime();
         Assert.True(money > 0 && userTime > 0);
 
@@ -124,7 +125,7 @@ public class ServicesTests
         Assert.Equal(new[] { "leaderboard", "achievements" }, games.ScreensShown);
 
         Settings.setUserTime(9998);
-        play.Run(Lap);
+        play.Run(Laps);
         Assert.Equal(100.0, games.Achievements.Single(a => a.Key == "YOUR_ACHIEVEMENT_ID_2").Value);
         Assert.Single(games.Achievements);
         Assert.Equal(new[] { (long)play.Car.GetTotalScore() }, games.Scores.Single().Value);
@@ -134,14 +135,14 @@ public class ServicesTests
     public void OnlineDriftsReportTheTierTheyReachAndTheSessionItsScoreOnlyWhileSignedIn()
     {
         var games = Games();
-        var play = new Play("plus", "wait 3.5", "move 10 4", "wait 1.5", "move 10 0", "wait 1", "move 20 5", "wait 2", "move 20 0", "wait 1");
+        var play = new Play("plus", "wait 3.5", "move 10 4", "wait 2", "move 10 0", "wait 1", "move 20 5", "wait 2.6", "move 20 0", "wait 1");
         Assert.Equal(new[] { "YOUR_ACHIEVEMENT_ID_5", "YOUR_ACHIEVEMENT_ID_4" }, games.Achievements.Keys);
 
         games.SignOut();
-        play.Run("move 30 10", "wait 3", "move 30 0", "wait 1");
+        play.Run("move 30 10", "wait 3.9", "move 30 0", "wait 1");
         Assert.Equal(2, games.Achievements.Count);
         PlayGamesService.SignIn();
-        play.Run("move 30 10", "wait 3", "move 30 0", "wait 1");
+        play.Run("move 30 10", "wait 3.9", "move 30 0", "wait 1");
         Assert.Contains("YOUR_ACHIEVEMENT_ID_3", games.Achievements.Keys);
 
         Settings.setUserTime(49998);
@@ -168,7 +169,7 @@ public class ServicesTests
         Assert.False(banner.IsShown);
 
         int shown = ad.TimesShown;
-        play.Run(Lap.Concat(new[] { "wait 1" }).ToArray());
+        play.Run(Laps.Concat(new[] { "wait 1.3" }).ToArray());
         Assert.True(banner.IsShown);
         Assert.Equal(shown, ad.TimesShown);
         play.Run("wait 0.3");

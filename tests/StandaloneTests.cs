@@ -15,6 +15,7 @@ public class StandaloneTests
         public float b;
         public short c;
         public double d;
+        public string e;
     }
 
     static T Build<T>(Action<GameObject> setup = null) where T : Component
@@ -189,9 +190,9 @@ public class StandaloneTests
         Assert.Equal(0, Utility.Mod(-10, 5));
         Assert.Equal(2, Utility.Mod(7, 5));
 
-        var sample = new Sample { a = -7, b = 1.5f, c = 300, d = Math.PI };
+        var sample = new Sample { a = -7, b = 1.5f, c = 300, d = Math.PI, e = "plate" };
         byte[] bytes = Utility.StructToBytes(sample);
-        Assert.Equal(24, bytes.Length);
+        Assert.Equal(32, bytes.Length);
         object back = new Sample();
         Utility.BytesToStruct(bytes, ref back);
         Assert.Equal(sample, (Sample)back);
@@ -205,9 +206,9 @@ public class StandaloneTests
         for (int shown = 0; shown < 2; shown++)
         {
             effect.SetActive(true);
-            play.Run("wait 0.6");
+            play.Run("wait 0.9");
             Assert.True(effect.activeSelf);
-            play.Run("wait 0.3");
+            play.Run("wait 0.2");
             Assert.False(effect.activeSelf);
         }
     }

@@ -60,7 +60,7 @@ namespace 쩇 {
         IntPtr ptr = Marshal.AllocHGlobal( size );
 
         // 4. 객체에서 포인터까지 복사
-        Marshal.StructureToPtr( obj, ptr, true );
+        Marshal.StructureToPtr( obj, ptr, false );
 
         // 5. IntPtr의 데이터를 바이트 배열에 복사
         Marshal.Copy( ptr, arr, 0, size );
@@ -114,7 +114,9 @@ namespace 쩇 {
         if( ++currentkeyIndex >= key.Length ) {
           currentkeyIndex = 0;
         }
-        buffer += ToBinary( nCoded, 8 );
+        // A code above 8 bits, as for Korean letters, is written as a 0 byte, which no character
+        // codes to, then 24 bits.
+        buffer += nCoded > 255 ? ToBinary( 0, 8 ) + ToBinary( nCoded, 24 ) : ToBinary( nCoded, 8 );
       }
 
       int currentItetateStep = 0;
@@ -151,6 +153,10 @@ namespace 쩇 {
           break;
         }
         int offset = FromBinary( buffer.Substring( index, 8 ) );
+        if( offset == 0 && index + 32 <= buffer.Length ) {
+          offset = FromBinary( buffer.Substring( index + 8, 24 ) );
+          index += 24;
+        }
         // Subtraction binds before XOR, so this is (offset - key.Length) ^ key char, the reverse
         // of Encrypt.
         int charCode = offset - key.Length ^ key[currentKeyIndex];
