@@ -11,8 +11,6 @@ public class DrivingTests
         return new Play("single", new[] { "wait 3.2" }.Concat(script).ToArray());
     }
 
-    static readonly string[] Lap = { "cross back", "wait 0.1", "cross pass", "wait 0.1", "cross goal" };
-
     static void Keys(bool down, params KeyCode[] keys)
     {
         foreach (KeyCode k in keys) Input.SetKey(k, down);
@@ -166,12 +164,12 @@ public class DrivingTests
         p.Run("cross checkpoint 2");
         Assert.Equal(2, index);
         Assert.Equal(0, p.Car.GetPassTimes());
-        p.Run(Lap);
+        p.Run(Play.Lap);
         Assert.Equal(1, p.Car.GetPassTimes());
         Assert.Equal(GameManager.eRoundState.Playing, p.Game.RoundState);
-        p.Run(Lap);
+        p.Run(Play.Lap);
         float second = Time.time;
-        p.Run(Lap);
+        p.Run(Play.Lap);
         Assert.Equal(3, p.Car.GetPassTimes());
         Assert.Equal(Time.time - second, p.Car.GetLapTime(), 3);
         Assert.Equal(GameManager.eRoundState.Goal, p.Game.RoundState);
@@ -194,7 +192,7 @@ public class DrivingTests
         Assert.Equal("R", p.Hud.directionLabel.text);
         Assert.Equal(150 * Time.deltaTime, car.GetAchievementHighVelocityTime(), 2);
         Assert.Equal(60 * Time.deltaTime, car.GetAchievementHighestHighVelocityTime(), 2);
-        p.Run("move 12 0", "wait 1").Run(Lap).Run(Lap).Run(Lap);
+        p.Run("move 12 0", "wait 1").Run(Play.Lap).Run(Play.Lap).Run(Play.Lap);
         Assert.True(car.GetAchievementHighVelocityTime() > 3.5f);
         Assert.Equal((int)car.GetAchievementHighVelocityTime(), Settings.getUserTime());
     }

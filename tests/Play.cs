@@ -8,6 +8,9 @@ using UnityEngine;
 /// </summary>
 public sealed class Play
 {
+    /// <summary>One lap: the car enters the back line, then the pass line, then the goal.</summary>
+    public static readonly string[] Lap = { "cross back", "wait 0.1", "cross pass", "wait 0.1", "cross goal" };
+
     public readonly StringWriter Output = new StringWriter();
     public readonly Host Host;
 

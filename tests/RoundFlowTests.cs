@@ -56,8 +56,7 @@ public class RoundFlowTests
     public void ThreeLapsFinishTheRoundWithItsResultsStarsAndUserTime()
     {
         Play.FreshSettings();
-        string[] lap = { "cross back", "wait 0.1", "cross pass", "wait 0.1", "cross goal" };
-        var play = Racing().Run("move 15 6", "wait 2", "move 15 0.5", "wait 0.5").Run(lap).Run(lap).Run(lap);
+        var play = Racing().Run("move 15 6", "wait 2", "move 15 0.5", "wait 0.5").Run(Play.Lap).Run(Play.Lap).Run(Play.Lap);
         float total = play.Car.GetTotalScore();
         Assert.True(total > 1000f);
         Assert.Equal(GameManager.eRoundState.Goal, play.Game.RoundState);

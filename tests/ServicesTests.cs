@@ -13,7 +13,7 @@ using 쩇;
 public class ServicesTests
 {
     static readonly string[] Laps = new[] { "move 20 5", "wait 2", "move 20 0", "wait 1" }
-        .Concat(Enumerable.Repeat(new[] { "cross back", "wait 0.2", "cross pass", "wait 0.2", "cross goal" }, 3).SelectMany(lap => lap)).ToArray();
+        .Concat(Play.Lap).Concat(Play.Lap).Concat(Play.Lap).ToArray();
 
     static PlayGamesPlatform Games()
     {
