@@ -135,11 +135,11 @@ public static class Scenes
         Make<Collider>("Wall", null, new Vector3(10, 0, 50));
 
         var upgrades = Make<UpgradeManager>("UpgradeManager");
-        upgrades.items = new List<쩇.UpgradeItem>
+        upgrades.items = new List<CarGame.UpgradeItem>
         {
-            new 쩇.UpgradeItem { name = "Red", mainColor = Color.red, subColor = new Color(1f, 0.5f, 0.5f) },
-            new 쩇.UpgradeItem { name = "Blue", mainColor = Color.blue, subColor = new Color(0.5f, 0.5f, 1f) },
-            new 쩇.UpgradeItem { name = "Black", mainColor = Color.black, subColor = Color.white },
+            new CarGame.UpgradeItem { name = "Red", mainColor = Color.red, subColor = new Color(1f, 0.5f, 0.5f) },
+            new CarGame.UpgradeItem { name = "Blue", mainColor = Color.blue, subColor = new Color(0.5f, 0.5f, 1f) },
+            new CarGame.UpgradeItem { name = "Black", mainColor = Color.black, subColor = Color.white },
         };
 
         var repository = Make<CarRepository>("CarRepository");
@@ -207,7 +207,7 @@ public static class Scenes
         lights.flare_addition_light = Make<LensFlare>("HeadLight", t, new Vector3(0, 0.6f, 2.2f));
         lights.flare_additions = Make<LensFlare>("HeadLight2", t, new Vector3(0, 0.6f, 2.2f));
 
-        var drift = car.AddComponent<쩇.DriftCar>();
+        var drift = car.AddComponent<CarGame.DriftCar>();
         drift.car = roar;
         drift.turbine = Make("Turbine", t);
         drift.pulley = Make("Pulley", t);

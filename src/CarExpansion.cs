@@ -66,7 +66,7 @@ public class CarExpansion : MonoBehaviour
     {
         if (key.Equals("color"))
         {
-            쩇.UpgradeItem rsColor = UpgradeManager.Instance.GetItem(value);
+            UpgradeItem rsColor = UpgradeManager.Instance.GetItem(value);
             mat.SetColor("_Color", rsColor.mainColor);
             mat.SetColor("_ReflectColor", rsColor.subColor);
         }

@@ -42,7 +42,7 @@ public class GameManager : MonoBehaviour
 
     public RoarCar _Car;
     public EVP.TireMarksRenderer _TireMark;
-    public 쩇.DriftCar _TPController;
+    public CarGame.DriftCar _TPController;
     public eGameITEM_MODE _GameItemMode;
 
     public System.Action _OnGamePaused;
@@ -382,8 +382,8 @@ public class GameManager : MonoBehaviour
         // Game settings.
         Application.targetFrameRate = 60;
         AudioListener.volume = Settings.getVolume();
-        쩇.PlayGamesService.Initialize();
-        쩇.PlayGamesService.SignInSilently();
+        CarGame.PlayGamesService.Initialize();
+        CarGame.PlayGamesService.SignInSilently();
         
 
         // LoseRace finishes the round after Round_Total laps.

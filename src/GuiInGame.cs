@@ -440,7 +440,7 @@ public class GuiInGame : MonoBehaviour {
 		lastCountdown = GameManager.Instance.CameraNo;
 		
 		if (GameManager.GameMode == GameManager.eGameSubMode.TimeAttack) {
-			timerLabel.text = 쩇.Utility.FormatTime(GameManager.Instance.RemainingTime);
+			timerLabel.text = CarGame.Utility.FormatTime(GameManager.Instance.RemainingTime);
 			if(GameManager.Instance.RemainingTime < 5.0f)
 			{
 				timerLabel.color = Color.red;
@@ -454,7 +454,7 @@ public class GuiInGame : MonoBehaviour {
 			// In Race+ the timer label shows the duel clock. timerObject itself is shown and
 			// hidden by DuelThread.
 			if (DuelTimeLeft > 0.0f) {
-				timerLabel.text = 쩇.Utility.FormatTime(DuelTimeLeft);
+				timerLabel.text = CarGame.Utility.FormatTime(DuelTimeLeft);
 				timerLabel.color = popupTextColor;
 			}	
 
@@ -1314,13 +1314,13 @@ public class GuiInGame : MonoBehaviour {
 
 	private void showLeaderboardEvent (bool forward) {
 		if (forward) {
-			쩇.PlayGamesService.ShowLeaderboard();
+			CarGame.PlayGamesService.ShowLeaderboard();
 		}
 	}
 
 	private void showAchievementsEvent (bool forward) {
 		if (forward) {
-			쩇.PlayGamesService.ShowAchievements();
+			CarGame.PlayGamesService.ShowAchievements();
 		}
 	}
 
@@ -1587,7 +1587,7 @@ public class GuiInGame : MonoBehaviour {
 					raceCompletePointsLabel.color = Color.red;
 				}
 
-				raceCompleteContainerRaceTimeLabel.text = 쩇.Utility.FormatTime(GameManager.Instance.PlayTime);
+				raceCompleteContainerRaceTimeLabel.text = CarGame.Utility.FormatTime(GameManager.Instance.PlayTime);
 				raceCompleteContainerRankingLabel.text = GameManager.Instance.PlayingCar.GetRanking().ToString();
 				raceCompleteContainerDistanceLabel.text = string.Format("{0} m", (int)GameManager.Instance.PlayingCar.GetMileage());
 				raceCompletePointsLabel.gameObject.SetActive(true);

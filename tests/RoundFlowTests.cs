@@ -65,7 +65,7 @@ public class RoundFlowTests
         Assert.Equal(string.Format("+{0}", (int)total), play.Hud.raceCompletePointsLabel.text);
         Assert.Equal("1", play.Hud.raceCompleteContainerRankingLabel.text);
         Assert.Equal(string.Format("{0} m", (int)play.Car.GetMileage()), play.Hud.raceCompleteContainerDistanceLabel.text);
-        Assert.Equal(쩇.Utility.FormatTime(play.Game.PlayTime), play.Hud.raceCompleteContainerRaceTimeLabel.text);
+        Assert.Equal(CarGame.Utility.FormatTime(play.Game.PlayTime), play.Hud.raceCompleteContainerRaceTimeLabel.text);
         Assert.Contains((long)total, GooglePlayGames.PlayGamesPlatform.Instance.Scores[""]);
 
         play.Run("wait 1");

@@ -18,12 +18,12 @@ public class SaveTests
         Settings.setCarConfig("Mk2", "color=blue");
         Settings.setUserTime(777);
 
-        byte[] bytes = 쩇.DataSystem.ToBytes();
+        byte[] bytes = CarGame.DataSystem.ToBytes();
 
         PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + ".json");
         Assert.Equal(0, Settings.getMoney());
-        쩇.DataSystem.Parse(bytes);
-        쩇.DataSystem.Apply();
+        CarGame.DataSystem.Parse(bytes);
+        CarGame.DataSystem.Apply();
 
         PlayerPrefs.FilePath = PlayerPrefs.FilePath; // read back what Apply saved
         Assert.Equal(1234, Settings.getMoney());

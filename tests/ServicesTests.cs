@@ -8,7 +8,7 @@ using GoogleMobileAds.Api;
 using GooglePlayGames;
 using UnityEngine;
 using Xunit;
-using 쩇;
+using CarGame;
 
 public class ServicesTests
 {

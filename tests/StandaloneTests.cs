@@ -5,7 +5,7 @@ using Inventory;
 using Propulsion;
 using UnityEngine;
 using Xunit;
-using Utility = 쩇.Utility;
+using Utility = CarGame.Utility;
 
 public class StandaloneTests
 {
@@ -43,7 +43,7 @@ public class StandaloneTests
     public void DriftCarBoostsInTheGearBandAndShiftsAtTheNextGear()
     {
         var play = new Play("single", "wait 3.5", "move 16.67 0", "wait 0.2");
-        var drift = play.Car.GetComponent<쩇.DriftCar>();
+        var drift = play.Car.GetComponent<CarGame.DriftCar>();
         AudioSource turbo = play.Car.GetComponents<AudioSource>()[1];
         Input.SetKey(KeyCode.UpArrow, true);
         play.Run("wait 1");
@@ -63,7 +63,7 @@ public class StandaloneTests
     {
         Rigidbody body = Build<Rigidbody>(go =>
         {
-            var drift = go.AddComponent<쩇.DriftCar>();
+            var drift = go.AddComponent<CarGame.DriftCar>();
             drift.turbine = Scenes.Make("Turbine", go.transform);
             drift.pulley = Scenes.Make("Pulley", go.transform);
             drift.gearSpeeds = new[] { 0f, 40f, 80f, 130f, 190f, 260f, 400f };

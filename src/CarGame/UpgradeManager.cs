@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;	//Generic을 추가하면 List 사용가능
 
-namespace 쩇 {
+namespace CarGame {
 
   [System.Serializable]	// Serializable을 하지 않으면 inspector 창에 표시가 안됨
   public class UpgradeItem {
@@ -17,9 +17,9 @@ namespace 쩇 {
 /// </summary>
 public class UpgradeManager : MonoBehaviour
 {
-    public List<쩇.UpgradeItem> items;
+    public List<CarGame.UpgradeItem> items;
     private List<string> ownedItems;
-    private Dictionary<string, 쩇.UpgradeItem> itemMap;
+    private Dictionary<string, CarGame.UpgradeItem> itemMap;
 
     private static UpgradeManager instance;
 
@@ -29,8 +29,8 @@ public class UpgradeManager : MonoBehaviour
 	    Instance = this;
 
 		ownedItems = new List<string>();
-		itemMap = new Dictionary<string, 쩇.UpgradeItem>();
-		foreach( 쩇.UpgradeItem item in items) {
+		itemMap = new Dictionary<string, CarGame.UpgradeItem>();
+		foreach( CarGame.UpgradeItem item in items) {
 			// A duplicate item name makes Add throw, which stops Awake after Instance is already
 			// set.
 			itemMap.Add(item.name, item);
@@ -48,7 +48,7 @@ public class UpgradeManager : MonoBehaviour
         get { return instance; }
     }
 
-	public 쩇.UpgradeItem GetItem(string itemName) {
+	public CarGame.UpgradeItem GetItem(string itemName) {
 		if( itemMap.ContainsKey(itemName) ) {
 			return itemMap[itemName];
 		}

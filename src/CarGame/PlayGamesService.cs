@@ -1,7 +1,7 @@
 using UnityEngine;
 using GooglePlayGames;
 
-namespace 쩇 {
+namespace CarGame {
 
   /// <summary>
   /// Static wrapper over Play Games for sign-in, achievements, leaderboards and one cloud save

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace 쩇 {
+namespace CarGame {
   /// <summary>
   /// Drives engine and turbo sound and the turbine and pulley visuals from speed in km/h and a
   /// simulated boost held between 1 and maxBoost.

@@ -3,7 +3,7 @@ using System;
 using System.Globalization;
 using System.Collections.Generic;
 
-namespace 쩇
+namespace CarGame
 {
     // 값을 안전하게 가지고 있음.
     public static class SecureValue

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Bradalin;
 
-namespace 쩇 {
+namespace CarGame {
 
   /// <summary>
   /// Save payload codec: entries "tag:value" joined by "!", encoded as UTF-8, e.g.

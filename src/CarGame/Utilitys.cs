@@ -3,7 +3,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
 
-namespace 쩇 {
+namespace CarGame {
   public static class Utility {
     /// <summary>
     /// Returns the index of the nearest point lying within height of position vertically, or -1
