@@ -13,14 +13,14 @@ public class CarG6Behaviour : MonoBehaviour {
     public float forwardScale = 1.0f;
     private Material mat;
     public GameObject selectTarget;
-    private RoarCar mMehaniczeskiKar;
+    private RoarCar mRoarCar;
 
 	/// <summary>
 	/// Start this instance.
 	/// </summary>
 	void Start ()
 	{
-        mMehaniczeskiKar = GetComponent<RoarCar>();
+        mRoarCar = GetComponent<RoarCar>();
         // 获得初始默认使用中材质
 		mat = car.materials[matIndex];
 	}
@@ -30,12 +30,12 @@ public class CarG6Behaviour : MonoBehaviour {
 	/// </summary>
 	void LateUpdate ()
 	{
-        GetLight();
-        GetLightAuto();
+        UpdateLight();
+        UpdateLightByDistance();
 	}
 
 
-	private void GetLightAuto() {
+	private void UpdateLightByDistance() {
         GameObject target = selectTarget;
         if (null == target) {
             if (GameManager.GameMode == GameManager.eGameSubMode.Story) {
@@ -69,9 +69,9 @@ public class CarG6Behaviour : MonoBehaviour {
 		}
 	}
 
-	private void GetLight() {
+	private void UpdateLight() {
 		if (null != mat) {
-			if (mMehaniczeskiKar.GetBrakeInput () > 0.0f) {
+			if (mRoarCar.GetBrakeInput () > 0.0f) {
 				mat.SetFloat ("_Intensity", 3.0f);
 			} else {
 				mat.SetFloat ("_Intensity", 0.0f);
@@ -87,7 +87,7 @@ public class CarG6Behaviour : MonoBehaviour {
 		}
 		
 		if(null != flare) {
-			if(mMehaniczeskiKar.GetBrakeInput () > 0) {
+			if(mRoarCar.GetBrakeInput () > 0) {
 				flare.brightness = lightScale;
 			}else {
 				flare.brightness = forwardScale;
@@ -95,13 +95,13 @@ public class CarG6Behaviour : MonoBehaviour {
 		}
 		
 		if(null != flare_addition) {
-			if(mMehaniczeskiKar.GetBrakeInput () > 0) {
+			if(mRoarCar.GetBrakeInput () > 0) {
 				flare_addition.brightness = lightScale;
 			}else {
 				flare_addition.brightness = forwardScale;
 			}
 
-            if (mMehaniczeskiKar.GetThrottleInput() < 0)
+            if (mRoarCar.GetThrottleInput() < 0)
             {
                 flare_addition.color = Color.white;
             }
