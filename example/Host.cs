@@ -232,7 +232,7 @@ public class Host
         if (gm != null && mode != "garage")
         {
             Show("state", gm.RoundState.ToString());
-            Show("countdown", gm.CameraNo.ToString());
+            Show("countdown", gm.Countdown.ToString());
             Show("camera", gm.PlayingCamera == null ? "none" : gm.PlayingCamera.name);
         }
         GuiInGame hud = GuiInGame.Instance;

@@ -38,20 +38,20 @@ public class GameManager : MonoBehaviour
 
     private eRoundState _roundState;
     private Camera _playingCamera;
-    private int _cameraNo;
+    private int _countdown;
 
     public RoarCar _Car;
     public EVP.TireMarksRenderer _TireMark;
     public CarGame.DriftCar _TPController;
     public eGameITEM_MODE _GameItemMode;
 
-    public System.Action _OnGamePaused;
-    public System.Action _OnGameResume;
-    public System.Action<bool> _OnGameFinished;
-    public System.Action _OnGameRestart;
-    public System.Action<NetEntity, NetEntity.DataField, int> _OnTeamCrashed;
+    public System.Action _OnStateChanged;
+    public System.Action _OnRoundFinished;
+    public System.Action<bool> _OnDriftFinished;
+    public System.Action _OnBonus;
+    public System.Action<NetEntity, NetEntity.DataField, int> _OnNetEntityData;
 
-    private List<RoarCar> _otherCarList;
+    private List<RoarCar> _carList;
     private int _roadDefinitionIndexPassed;
     private RoarCar _PlayingCar;
 
@@ -178,7 +178,7 @@ public class GameManager : MonoBehaviour
         // follow camera. RANDOM changes no camera.
         if (_GameItemMode == eGameITEM_MODE.ON)
         {
-            PlayingCar.ResetCamera(true);
+            PlayingCar.ShowObserverCamera(true);
             _TPC.gameObject.SetActive(false);
             _playingCamera = null;
             if (null != PlayingCar.observerCamera)
@@ -191,7 +191,7 @@ public class GameManager : MonoBehaviour
         else if (_GameItemMode == eGameITEM_MODE.OFF)
         {
             _TPC.target = PlayingCar.azimuthTrf;
-            PlayingCar.ResetCamera(false);
+            PlayingCar.ShowObserverCamera(false);
             // Unparenting the follow camera stops it from inheriting the car's movement.
             _TPC.gameObject.transform.parent = null;
             _TPC.gameObject.SetActive(true);
@@ -219,16 +219,16 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    public int CameraNo
+    public int Countdown
     {
         private set
         {
-            _cameraNo = value;
+            _countdown = value;
         }
 
         get
         {
-            return _cameraNo;
+            return _countdown;
         }
     }
 
@@ -248,9 +248,9 @@ public class GameManager : MonoBehaviour
         Pause();
         AudioListener.pause = true;
 
-        if (_OnGamePaused != null)
+        if (_OnStateChanged != null)
         {
-            _OnGamePaused();
+            _OnStateChanged();
         }
     }
 
@@ -261,9 +261,9 @@ public class GameManager : MonoBehaviour
         RoundState = eRoundState.Ready;
         Resume();
 
-        if (_OnGamePaused != null)
+        if (_OnStateChanged != null)
         {
-            _OnGamePaused();
+            _OnStateChanged();
         }
 
         // The countdown ends in ResetRound and BackPauseGame, so play time restarts from the end
@@ -279,16 +279,16 @@ public class GameManager : MonoBehaviour
 
         AudioListener.pause = false;
 
-        if (_OnGamePaused != null)
+        if (_OnStateChanged != null)
         {
-            _OnGamePaused();
+            _OnStateChanged();
         }
     }
 
     public void FinishGame()
     {
-        // Guards against finishing twice, since Update, LoseRace and other callers can all reach
-        // this.
+        // Guards against finishing twice, since Update, HandleOnPass and other callers can all
+        // reach this.
         if (RoundState == eRoundState.Goal)
         {
             return;
@@ -300,9 +300,9 @@ public class GameManager : MonoBehaviour
         // time while in Goal.
         TotalTime = Time.time;
 
-        if (_OnGameResume != null)
+        if (_OnRoundFinished != null)
         {
-            _OnGameResume();
+            _OnRoundFinished();
         }
 
         // Save user time.
@@ -323,9 +323,9 @@ public class GameManager : MonoBehaviour
             UpdatePlayInfo();
         }
 
-        if (_OnGamePaused != null)
+        if (_OnStateChanged != null)
         {
-            _OnGamePaused();
+            _OnStateChanged();
         }
     }
 
@@ -371,7 +371,7 @@ public class GameManager : MonoBehaviour
 
         RoundState = eRoundState.Ready;
 
-        _otherCarList = new List<RoarCar>();
+        _carList = new List<RoarCar>();
     }
 
     void Start()
@@ -386,7 +386,7 @@ public class GameManager : MonoBehaviour
         CarGame.PlayGamesService.SignInSilently();
         
 
-        // LoseRace finishes the round after Round_Total laps.
+        // HandleOnPass finishes the round after Round_Total laps.
         MaxCheckpointCount = Round_Total;
 
         if (GameMode == eGameSubMode.Story)
@@ -486,7 +486,7 @@ public class GameManager : MonoBehaviour
         }
 
         PlayingCar = _Car;
-        _Car.ShowAzimuth();
+        _Car.ShowModel();
         _Car.autoSteer = true;
         _Car.transform.position = RoadDefinition.Instance._StartPoint.position;
         _Car.transform.LookAt(_Car.transform.position + RoadDefinition.Instance._StartPoint.forward);
@@ -513,24 +513,24 @@ public class GameManager : MonoBehaviour
         }
 
         PlayingCar = _Car;
-        _Car.ShowAzimuth();
+        _Car.ShowModel();
         _Car.autoSteer = false;
-        _Car.onPass += new System.Action<RoarCar>(LoseRace);
-        _Car.onResult += new System.Action<bool>(SelectMyCar);
-        _Car.onNitro += _OnGameRestart;
-        _Car.onGiftCar += new System.Action<NetEntity, NetEntity.DataField, int>(HandleOnStageHealSkillCollected);
-        Transform 초기화 = RoadDefinition.Instance._StartPoint;
+        _Car.onPass += new System.Action<RoarCar>(HandleOnPass);
+        _Car.onResult += new System.Action<bool>(HandleOnResult);
+        _Car.onBonus += _OnBonus;
+        _Car.onNetEntityData += new System.Action<NetEntity, NetEntity.DataField, int>(HandleOnNetEntityData);
+        Transform startPoint = RoadDefinition.Instance._StartPoint;
 
         // A random start point is picked when several exist; otherwise the single start point is
         // used.
         if (RoadDefinition.Instance._StartPoints != null && RoadDefinition.Instance._StartPoints.Length > 0)
         {
             int point = UnityEngine.Random.Range(0, RoadDefinition.Instance._StartPoints.Length);
-            초기화 = RoadDefinition.Instance._StartPoints[point];
+            startPoint = RoadDefinition.Instance._StartPoints[point];
         }
 
-        _Car.transform.position = 초기화.position;
-        _Car.transform.LookAt(_Car.transform.position + 초기화.forward);
+        _Car.transform.position = startPoint.position;
+        _Car.transform.LookAt(_Car.transform.position + startPoint.forward);
     }
 
     void ShowTimeAttackRoad()
@@ -548,34 +548,34 @@ public class GameManager : MonoBehaviour
         }
 
         PlayingCar = _Car;
-        _Car.ShowAzimuth();
+        _Car.ShowModel();
         _Car.autoSteer = false;
-        _Car.onPass += new System.Action<RoarCar>(LoseRace);
-        _Car.onResult += _OnGameFinished;
-        _Car.onPassPenalty += new System.Action<RoarCar, int>(AddTimeTAMode);
-        _Car.onNitro += _OnGameRestart;
+        _Car.onPass += new System.Action<RoarCar>(HandleOnPass);
+        _Car.onResult += _OnDriftFinished;
+        _Car.onPassCheckpoint += new System.Action<RoarCar, int>(AddTimeTAMode);
+        _Car.onBonus += _OnBonus;
         _Car.transform.position = RoadDefinition.Instance._StartPoint.position;
         _Car.transform.LookAt(_Car.transform.position + RoadDefinition.Instance._StartPoint.forward);
     }
 
-    void HandleOnStageHealSkillCollected(NetEntity netEntity, NetEntity.DataField crashType, int collectEffectId)
+    void HandleOnNetEntityData(NetEntity netEntity, NetEntity.DataField field, int value)
     {
-        if (_OnTeamCrashed != null)
+        if (_OnNetEntityData != null)
         {
-            _OnTeamCrashed(netEntity, crashType, collectEffectId);
+            _OnNetEntityData(netEntity, field, value);
         }
     }
 
     IEnumerator GameStartCountDown()
     {
-        // CameraNo counts down 3, 2, 1, 0 at one-second steps of scaled time.
-        CameraNo = 3;
+        // Countdown counts down 3, 2, 1, 0 at one-second steps of scaled time.
+        Countdown = 3;
 
         for (int count = 1; count <= 3; ++count)
         {
             yield return new WaitForSeconds(1.0f);
 
-            CameraNo = 3 - count;
+            Countdown = 3 - count;
         }
 
         ResetRound();
@@ -584,7 +584,7 @@ public class GameManager : MonoBehaviour
         yield break;
     }
 
-    void LoseRace(RoarCar car)
+    void HandleOnPass(RoarCar car)
     {
         if (null != _Car && GameMode != eGameSubMode.Story)
         {
@@ -631,11 +631,11 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    void SelectMyCar(bool showEffect)
+    void HandleOnResult(bool win)
     {
-        if (_OnGameFinished != null)
+        if (_OnDriftFinished != null)
         {
-            _OnGameFinished(showEffect);
+            _OnDriftFinished(win);
         }
 
         // The thresholds are checked from high to low, so only the highest tier reached is
@@ -654,29 +654,29 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    public ReadOnlyCollection<RoarCar> OtherCarList
+    public ReadOnlyCollection<RoarCar> CarList
     {
         get
         {
-            return _otherCarList.AsReadOnly();
+            return _carList.AsReadOnly();
         }
     }
 
-    public void Add_otherCar(RoarCar car)
+    public void AddCar(RoarCar car)
     {
-        _otherCarList.Add(car);
+        _carList.Add(car);
     }
 
-    public void Remove_otherCar(RoarCar car)
+    public void RemoveCar(RoarCar car)
     {
-        _otherCarList.Remove(car);
+        _carList.Remove(car);
     }
 
-    public int OtherCarCount
+    public int CarCount
     {
         get
         {
-            return _otherCarList.Count;
+            return _carList.Count;
         }
     }
 
@@ -796,7 +796,7 @@ public class GameManager : MonoBehaviour
             _TAStartTime = RoadDefinition.Instance._lastStartTime;
         }
 
-        foreach (RoarCar car in _otherCarList)
+        foreach (RoarCar car in _carList)
         {
             car.ResetThisCar();
         }

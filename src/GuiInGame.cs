@@ -221,10 +221,10 @@ public class GuiInGame : MonoBehaviour {
 		playerStatusCloseButton.GetComponent<GuiEventForwarder>()
 			._OnPressing += PlayerStatusCloseEvent;
 
-		GameManager.Instance._OnGamePaused += GameManagerOnStateChange;
-		GameManager.Instance._OnGameFinished += GameManagerOnDriftFinished;
-		GameManager.Instance._OnGameRestart += GameManagerOnBonus;
-		GameManager.Instance._OnTeamCrashed += DuelDataReceived;
+		GameManager.Instance._OnStateChanged += GameManagerOnStateChange;
+		GameManager.Instance._OnDriftFinished += GameManagerOnDriftFinished;
+		GameManager.Instance._OnBonus += GameManagerOnBonus;
+		GameManager.Instance._OnNetEntityData += DuelDataReceived;
 		pingLabel.gameObject.SetActive(GameManager.GameMode == GameManager.eGameSubMode.KartRace);
 		hintLabel.gameObject.SetActive(GameManager.GameMode == GameManager.eGameSubMode.TimeAttack);
 		leaderSwitchMessage.gameObject.SetActive(false);
@@ -270,7 +270,7 @@ public class GuiInGame : MonoBehaviour {
 		updateDuelsLabel();
 
 		if (GameManager.GameMode == GameManager.eGameSubMode.KartRace) {
-			StartCoroutine(TimeUp());
+			StartCoroutine(UpdateOnlineStatus());
 			StartCoroutine(ShowSessionEnding());
 		}
 
@@ -294,7 +294,7 @@ public class GuiInGame : MonoBehaviour {
 	/// Race+ only. Every 0.5 s this updates the connection label, rebuilds the leaderboard and
 	/// announces leader changes. It runs until this object is destroyed.
 	/// </summary>
-	private IEnumerator TimeUp () {
+	private IEnumerator UpdateOnlineStatus () {
 		while (true) {
 			yield return new WaitForSeconds (0.5F);
 
@@ -417,7 +417,7 @@ public class GuiInGame : MonoBehaviour {
 		
 		if(GameManager.Instance.RoundState == GameManager.eRoundState.Ready)
 		{
-			countdownLabel.text = GameManager.Instance.CameraNo.ToString();
+			countdownLabel.text = GameManager.Instance.Countdown.ToString();
 		}
 		else if(GameManager.GameMode == GameManager.eGameSubMode.TimeAttack)
 		{
@@ -428,16 +428,16 @@ public class GuiInGame : MonoBehaviour {
 		// means none is running. lastCountdown is updated every frame, so a value that stays the
 		// same stays silent.
 		if(null != beep && GameManager.GameMode != GameManager.eGameSubMode.Story &&
-		   GameManager.Instance.CameraNo >= 0 && 
-		   GameManager.Instance.CameraNo != lastCountdown) {
-			if(GameManager.Instance.CameraNo == 0) {
+		   GameManager.Instance.Countdown >= 0 && 
+		   GameManager.Instance.Countdown != lastCountdown) {
+			if(GameManager.Instance.Countdown == 0) {
 				bing.Play();
 			}
 			else {
 				beep.Play();
 			}
 		}
-		lastCountdown = GameManager.Instance.CameraNo;
+		lastCountdown = GameManager.Instance.Countdown;
 		
 		if (GameManager.GameMode == GameManager.eGameSubMode.TimeAttack) {
 			timerLabel.text = CarGame.Utility.FormatTime(GameManager.Instance.RemainingTime);
@@ -1182,10 +1182,10 @@ public class GuiInGame : MonoBehaviour {
 		// Nitro stays on while L is held.
 		if(Input.GetKeyDown(KeyCode.L)) {
 			if(GameManager.Instance.PlayingCar != null) {
-				GameManager.Instance.PlayingCar.UseGameModVibration();
+				GameManager.Instance.PlayingCar.UseNitro();
 			}
 		} else if(Input.GetKeyUp(KeyCode.L) && GameManager.Instance.PlayingCar != null) {
-			GameManager.Instance.PlayingCar.ReleaseGameModVibration();
+			GameManager.Instance.PlayingCar.ReleaseNitro();
 		}
 
 		if (Input.GetKeyUp (KeyCode.F1)) {
@@ -1241,7 +1241,7 @@ public class GuiInGame : MonoBehaviour {
 	/// </summary>
 	private void NitroButtonEvent(bool forward) {
 		if(GameManager.Instance.PlayingCar != null) {
-			if (forward) GameManager.Instance.PlayingCar.UseGameModVibration(); else GameManager.Instance.PlayingCar.ReleaseGameModVibration();
+			if (forward) GameManager.Instance.PlayingCar.UseNitro(); else GameManager.Instance.PlayingCar.ReleaseNitro();
 		}
 	}
 
@@ -1572,7 +1572,7 @@ public class GuiInGame : MonoBehaviour {
 			}
 
 			if (null != GameManager.Instance.PlayingCar) {
-				GameManager.Instance.PlayingCar.ResetAzimuth();
+				GameManager.Instance.PlayingCar.StopCar();
 			}
 
 			// The interstitial shows 1.5 s after the race finishes.
@@ -1604,8 +1604,8 @@ public class GuiInGame : MonoBehaviour {
 				sessionCompleteRankingLabel.text = GameManager.Instance.PlayingCar.GetRanking().ToString();
 				sessionCompleteDistanceLabel.text = string.Format("{0} m", (int)GameManager.Instance.PlayingCar.GetMileage());
 				sessionCompletePointsLabel.text = string.Format("+{0}", (int)GameManager.Instance.PlayingCar.GetTotalScore());
-				// Copies the in-race leaderboard as TimeUp last built it, which can be up to half
-				// a second old.
+				// Copies the in-race leaderboard as UpdateOnlineStatus last built it, which can be up to
+				// half a second old.
 				sessionCompleteLeaderboardLabel.text = leaderboardLabel.text;
 
 				if (mCurrentLeader != null && mCurrentLeader == PhotonNetwork.player && null != winSound) {

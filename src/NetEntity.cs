@@ -28,7 +28,7 @@ public class NetEntity : MonoBehaviour
     private const string StateKey = "state";
     private const string ScoreKey = "score";
 
-    public Action<NetEntity, DataField, int> onGiftCar;
+    public Action<NetEntity, DataField, int> onNetEntityData;
 
     private PhotonView photonView;
     private RoarCar car;
@@ -96,8 +96,8 @@ public class NetEntity : MonoBehaviour
     }
 
     /// <summary>
-    /// Delivers the data to this entity's owner, whose own entity raises onGiftCar with the sender's
-    /// entity.
+    /// Delivers the data to this entity's owner, whose own entity raises onNetEntityData with the
+    /// sender's entity.
     /// </summary>
     public void SendRaceData(int senderId, DataField field, int value)
     {
@@ -111,9 +111,9 @@ public class NetEntity : MonoBehaviour
         {
             if (null != entity.getOwner() && entity.getOwner().ID == senderId)
             {
-                if (null != onGiftCar)
+                if (null != onNetEntityData)
                 {
-                    onGiftCar(entity, (DataField)field, value);
+                    onNetEntityData(entity, (DataField)field, value);
                 }
                 return;
             }

@@ -39,11 +39,11 @@ public class RoarCar : MonoBehaviour
     public CarGame.ShowCameraData[] showCameraList;
 
     public Action<RoarCar> onPass;
-    public Action<RoarCar, int> onPassPenalty;
+    public Action<RoarCar, int> onPassCheckpoint;
     public Action<UnityEngine.Collision> onHit;
     public Action<bool> onResult;
-    public Action onNitro;
-    public Action<NetEntity, NetEntity.DataField, int> onGiftCar;
+    public Action onBonus;
+    public Action<NetEntity, NetEntity.DataField, int> onNetEntityData;
 
     // Control properties
     private float steeringAngle = 0f;
@@ -101,7 +101,7 @@ public class RoarCar : MonoBehaviour
         SetCarExpansion(GetComponent<CarExpansion>());
         SetNetEntity(GetComponent<NetEntity>());
 
-        GetNetEntity().onGiftCar += OnNetEntityCallback;
+        GetNetEntity().onNetEntityData += OnNetEntityCallback;
 
         if (null != observerCamera)
         {
@@ -122,10 +122,10 @@ public class RoarCar : MonoBehaviour
 
         if (null != GameManager.Instance)
         {
-            GameManager.Instance._OnGamePaused += OnStateChanged;
-            GameManager.Instance._OnGameResume += RecordThisRoad;
+            GameManager.Instance._OnStateChanged += OnStateChanged;
+            GameManager.Instance._OnRoundFinished += RecordThisRoad;
             preState = GameManager.Instance.RoundState;
-            GameManager.Instance.Add_otherCar(this);
+            GameManager.Instance.AddCar(this);
         }
 
         ResetThisCar();
@@ -136,16 +136,16 @@ public class RoarCar : MonoBehaviour
     {
         if (null != GameManager.Instance)
         {
-            GameManager.Instance.Remove_otherCar(this);
-            GameManager.Instance._OnGamePaused -= OnStateChanged;
-            GameManager.Instance._OnGameResume -= RecordThisRoad;
+            GameManager.Instance.RemoveCar(this);
+            GameManager.Instance._OnStateChanged -= OnStateChanged;
+            GameManager.Instance._OnRoundFinished -= RecordThisRoad;
         }
     }
 
     private void OnStateChanged()
     {
-        // Time spent in Train must not count as being stuck, so the idle timer restarts on
-        // entering Play.
+        // Time spent in Ready must not count as being stuck, so the idle timer restarts on
+        // entering Playing.
         if (preState == GameManager.eRoundState.Ready && GameManager.Instance.RoundState == GameManager.eRoundState.Playing)
         {
             lastSimulateInputTime = Time.time;
@@ -192,9 +192,9 @@ public class RoarCar : MonoBehaviour
 
     private void OnNetEntityCallback(NetEntity entity, NetEntity.DataField type, int count)
     {
-        if (null != onGiftCar)
+        if (null != onNetEntityData)
         {
-            onGiftCar(entity, type, count);
+            onNetEntityData(entity, type, count);
         }
     }
 
@@ -205,11 +205,11 @@ public class RoarCar : MonoBehaviour
         ReloadControl();
         UpdateIndicator();
         UpdateHighVelocityTime();
-        RefreshEngineSound();
+        RefreshShiftParticles();
         UpdateDriftScore();
     }
 
-    private void RefreshEngineSound()
+    private void RefreshShiftParticles()
     {
         // Shows particles on an upshift into gear 2, 3 or 4, with a 40% chance each time. Nothing
         // here turns them off again.
@@ -228,9 +228,9 @@ public class RoarCar : MonoBehaviour
         {
             SetScore(GetScore() * 2.0f);
 
-            if (null != onNitro)
+            if (null != onBonus)
             {
-                onNitro();
+                onBonus();
             }
         }
     }
@@ -290,7 +290,7 @@ public class RoarCar : MonoBehaviour
             return;
         }
 
-        // OnStop in Tutorial sets mustStop before the check below, so the tutorial always brakes
+        // OnStop in Goal sets mustStop before the check below, so Goal always brakes
         // in the same frame.
         vehicleController.brakeInput = 0f;
         GameManager.eRoundState gameState = GameManager.Instance.RoundState;
@@ -356,7 +356,7 @@ public class RoarCar : MonoBehaviour
                 }
 
                 // Sliding sideways adds throttle. Example: lateral 3 gives 0.7 + 3/10 = 1.0, or
-                // 0.7 + 3/5 = 1.3 when training reports Idle.
+                // 0.7 + 3/5 = 1.3 in Story.
                 vehicleController.throttleInput = 0.7f + Mathf.Abs(GetLateral()) / maxSpeedKmSec;
             }
 		}
@@ -818,9 +818,9 @@ public class RoarCar : MonoBehaviour
                 }
             }
 
-            if (index >= 0 && null != onPassPenalty)
+            if (index >= 0 && null != onPassCheckpoint)
             {
-                onPassPenalty(this, index);
+                onPassCheckpoint(this, index);
             }
         }
     }
@@ -846,29 +846,29 @@ public class RoarCar : MonoBehaviour
 
     //-------------------------------------------------
 
-    private bool useGameModVibration = false;
+    private bool useNitro = false;
     /// <summary>
     /// Returns false while already active. A second coroutine would save the doubled values and
     /// restore those on release.
     /// </summary>
-    public bool UseGameModVibration()
+    public bool UseNitro()
     {
-        if (useGameModVibration)
+        if (useNitro)
         {
             return false;
         }
 
-        useGameModVibration = true;
-        StartCoroutine(VibrationCoroutine());
+        useNitro = true;
+        StartCoroutine(NitroCoroutine());
         return true;
     }
 
-    public void ReleaseGameModVibration()
+    public void ReleaseNitro()
     {
-        useGameModVibration = false;
+        useNitro = false;
     }
 
-    IEnumerator VibrationCoroutine()
+    IEnumerator NitroCoroutine()
     {
         float savingMaxSpeed = vehicleController.maxSpeedForward;
         float savingForceCurveShape = vehicleController.forceCurveShape;
@@ -882,8 +882,8 @@ public class RoarCar : MonoBehaviour
         vehicleController.tireFriction = 2.0f;
 
         // Checked once per frame. The saved values come back on the first frame after
-        // ReleaseGameModVibration.
-        while (useGameModVibration)
+        // ReleaseNitro.
+        while (useNitro)
         {
             yield return null;
         }
@@ -928,7 +928,7 @@ public class RoarCar : MonoBehaviour
         lastPos = transform.position;
     }
 
-    public void ResetCamera(bool observing)
+    public void ShowObserverCamera(bool observing)
     {
         if (null != observerCamera)
         {
@@ -1055,7 +1055,7 @@ public class RoarCar : MonoBehaviour
     {
         if (GameManager.Instance.RoundState == GameManager.eRoundState.Goal)
         {   
-            // In Tutorial this is measured up to lapStartTime, not to now. In Train it is always
+            // In Goal this is measured up to lapStartTime, not to now. In Ready it is always
             // 0.
             return lapStartTime - GameManager.Instance.TotalStartTime;
         }
@@ -1254,7 +1254,7 @@ public class RoarCar : MonoBehaviour
         return false;
     }
 
-    public void ResetAzimuth()
+    public void StopCar()
     {
         if (null != tireSmoke)
         {
@@ -1273,7 +1273,7 @@ public class RoarCar : MonoBehaviour
         theRigidbody.isKinematic = true;
     }
 
-    public void ShowAzimuth()
+    public void ShowModel()
     {
         wheels.SetActive(true);
         wheelsLow.SetActive(true);

@@ -160,7 +160,7 @@ public class DrivingTests
         var p = Race("move 10 0", "cross goal", "cross pass", "wait 0.1", "cross back", "wait 0.1", "cross goal",
             "cross back", "cross pass", "cross goal");
         int index = -1;
-        p.Car.onPassPenalty += (c, i) => index = i;
+        p.Car.onPassCheckpoint += (c, i) => index = i;
         p.Run("cross checkpoint 2");
         Assert.Equal(2, index);
         Assert.Equal(0, p.Car.GetPassTimes());

@@ -47,7 +47,7 @@ public class RoundFlowTests
 
         play.Run("tap Escape");
         Assert.Equal(GameManager.eRoundState.Ready, play.Game.RoundState);
-        Assert.Equal(3, play.Game.CameraNo);
+        Assert.Equal(3, play.Game.Countdown);
         play.Run("wait 3.1", "press pauseButtonWidget", "press resumeButtonWidget", "wait 3.1");
         Assert.Equal(GameManager.eRoundState.Playing, play.Game.RoundState);
     }

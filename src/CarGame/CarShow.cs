@@ -41,7 +41,7 @@ public class CarShow : MonoBehaviour
 	
 	public ShowCameraData[] showList;
 
-    private int mtFenLei;
+    private int mtShowIndex;
     private float mtStartTime;
 
     private ShowCameraData mtShowState;
@@ -70,7 +70,7 @@ public class CarShow : MonoBehaviour
 
         UpdateShowList();
 
-        ShowNextCar();
+        ShowNextCamera();
 
 	}
 
@@ -81,37 +81,37 @@ public class CarShow : MonoBehaviour
             mRoarCar = GameManager.Instance.PlayingCar;
             UpdateShowList();
             mtStartTime = 0f;
-            mtFenLei = 0;
+            mtShowIndex = 0;
         }
 
         if (Time.time - mtStartTime > mtShowState.duration)
         {
-            ShowNextCar();
+            ShowNextCamera();
         }      
     }
 
     private void UpdateShowList() 
     {
         //设置列表
-        PublicShowList.Clear();
+        mtShowList.Clear();
 
         if (null == mRoarCar)
         {
-            PublicShowList.AddRange(this.showList);
+            mtShowList.AddRange(this.showList);
         }
         else 
         {
-            PublicShowList.AddRange(mRoarCar.showCameraList);
-            PublicShowList.AddRange(this.showList);
+            mtShowList.AddRange(mRoarCar.showCameraList);
+            mtShowList.AddRange(this.showList);
         }
     }
 
-    List<ShowCameraData> PublicShowList = new List<ShowCameraData>(); 
+    List<ShowCameraData> mtShowList = new List<ShowCameraData>(); 
 
-	private void ShowNextCar () 
+	private void ShowNextCamera () 
     {        
 		ShowCameraData lastShowState = mtShowState;        
-        mtShowState = PublicShowList[mtFenLei];
+        mtShowState = mtShowList[mtShowIndex];
 
         mMehaniczeskiKomeraSled.enabled = mtShowState.cameraMode == ShowCameraData.CameraMode.Follow;
         cameraFollowfov.enabled = mtShowState.cameraMode == ShowCameraData.CameraMode.FixedFov;
@@ -140,10 +140,10 @@ public class CarShow : MonoBehaviour
                 Camera cam = mtShowState.cameraMount.GetComponentInChildren<Camera>() as Camera;
                 hasMainCamera = null != cam && cam.gameObject != mMehaniczeskiKomeraSled.gameObject;
             }
-            mRoarCar.ResetCamera(hasMainCamera);
+            mRoarCar.ShowObserverCamera(hasMainCamera);
         }
 
-        mtFenLei = Random.Range(0, PublicShowList.Count);
+        mtShowIndex = Random.Range(0, mtShowList.Count);
         mtStartTime = Time.time;
 
         StartCoroutine(TimeDelay());       
