@@ -38,7 +38,7 @@ public class CarRepository : MonoBehaviour
     {
         if (prefabMap.ContainsKey(carName))
         {
-            GameObject go = GameObject.Instantiate(prefabMap[carName]) as GameObject;
+            GameObject go = GameObject.Instantiate(prefabMap[carName]);
             if (null != go)
             {
                 go.name = prefabMap[carName].name;
@@ -52,7 +52,7 @@ public class CarRepository : MonoBehaviour
     {
         if (prefabMap.ContainsKey(carName))
         {
-            GameObject go = GameObject.Instantiate(prefabMap[carName]) as GameObject;
+            GameObject go = GameObject.Instantiate(prefabMap[carName]);
             if (null != go)
             {
                 go.name = prefabMap[carName].name;

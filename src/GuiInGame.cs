@@ -661,7 +661,7 @@ public class GuiInGame : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// DriftFailed colors the label red. DriftFinished colors it green and starts the score popup,
+	/// Lose colors the label red. Win colors it green and starts the score popup,
 	/// whose tween ends in OnAnimationFinished.
 	/// </summary>
 	private IEnumerator ShowDriftResult () {

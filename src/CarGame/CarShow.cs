@@ -137,7 +137,7 @@ public class CarShow : MonoBehaviour
             bool hasMainCamera = null != mtShowState.cameraMount && mtShowState.cameraMode == ShowCameraData.CameraMode.Fixed;
             if (hasMainCamera) 
             {
-                Camera cam = mtShowState.cameraMount.GetComponentInChildren<Camera>() as Camera;
+                Camera cam = mtShowState.cameraMount.GetComponentInChildren<Camera>();
                 hasMainCamera = null != cam && cam.gameObject != mMehaniczeskiKomeraSled.gameObject;
             }
             mRoarCar.ShowObserverCamera(hasMainCamera);

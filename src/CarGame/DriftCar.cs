@@ -91,14 +91,12 @@ namespace CarGame {
     }
 
     float Percent( float max, float percent ){
-      float result = max / 100 * percent;
-      return result;
+      return max / 100 * percent;
     }
 
     float ToPercent( float amount, float max ) {
       // Truncated to a whole percent: 15 of 40 gives 37.
-      float result = (int)(amount / ( max / 100 ));
-      return result;
+      return (int)(amount / ( max / 100 ));
     }
 
     void UpdateBoost() {
