@@ -86,8 +86,8 @@ public class CarExpansion : MonoBehaviour
 
 	public void ApplyExpansion(string strExpansions)
 	{
-        string[] averageExpans = strExpansions.Split(entrySeparator, System.StringSplitOptions.RemoveEmptyEntries);
-        foreach (string expans in averageExpans)
+        string[] expansions = strExpansions.Split(entrySeparator, System.StringSplitOptions.RemoveEmptyEntries);
+        foreach (string expans in expansions)
         {
             UseExpansion(expans);
         }

@@ -143,7 +143,7 @@ public class GuiInGame : MonoBehaviour {
 	private int opponentDuelScore;
 	private RemoteCarUI selectedRemoteCarUI;
 	private static GuiInGame instance = null;
-	private bool checkConnection = true;
+	private bool initScreenPending = true;
 	private Color32 popupTextColor = new Color32(255, 195, 00, 255);
 	private int lastCountdown = -1;
 	private Smoother accSmoother = new Smoother(9);
@@ -367,8 +367,8 @@ public class GuiInGame : MonoBehaviour {
 
 	void Update() {
 		// initScreen runs once, on the first Update after Start.
-		if(checkConnection) {
-			checkConnection = false;
+		if(initScreenPending) {
+			initScreenPending = false;
 			initScreen();
 		}
 		
